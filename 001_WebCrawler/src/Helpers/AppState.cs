@@ -1,0 +1,29 @@
+namespace WebCrawler.Helpers
+{
+    /// <summary>
+    /// Process-wide flags shared by the main window and its dialogs; nothing locks them, so each is
+    /// read and reset on the UI side.
+    /// </summary>
+    public static class AppState
+    {
+        /// <summary>
+        /// Выполняется сканер
+        /// </summary>
+        public static ScannerStateStatus ScannerState { get; set; }
+
+        /// <summary>
+        /// Флаг упровления доступом к функции проверки входящих писем
+        /// </summary>
+        public static bool IsIncomingMessageCheckInProgress { get; set; }
+
+        /// <summary>
+        /// Был добавлен новый проект
+        /// </summary>
+        public static bool IsHasBeenAddedProject { get; set; }
+
+        /// <summary>
+        /// Был запущен процесс анализа
+        /// </summary>
+        public static bool IsHasBeenRunScanner { get; set; }
+    }
+}

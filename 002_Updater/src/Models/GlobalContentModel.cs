@@ -1,0 +1,6 @@
+namespace Updater.Models;
+
+public class GlobalContentModel
+{
+    public string Content { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Updater.Models;
+
+public class ResponseModel<T>
+{
+    public T Data { get; set; }
+}

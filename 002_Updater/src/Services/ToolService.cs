@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Text.Json;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace Updater.Services;
+
+public class ToolService
+{
+    private readonly HttpClient _httpClient;
+
+    private readonly JsonSerializerOptions _jsonSerializerOptions;
+
+    public ToolService(IHttpClientFactory httpClientFactory, JsonSerializerOptions jsonSerializerOptions)
+    {
+        _httpClient = httpClientFactory.CreateClient("HttpClient");
+        _jsonSerializerOptions = jsonSerializerOptions;
+    }
+
+    public double GetVersion(){
+        try
+        {
+            return Convert.ToDouble(Assembly.GetExecutingAssembly().GetName().Version?.ToString(2), CultureInfo.InvariantCulture);
+        }
+        catch(Exception)
+        {
+            throw new Exception("Не удалось установить версию файла");
+        }
+    }
+
+    public double GetVersion(string path){
+        if(!File.Exists(path)){
+          throw new Exception("Файл не найден - " + path);
+        }
+        
+        try
+        {
+            return Convert.ToDouble(FileVersionInfo.GetVersionInfo(path).FileVersion, CultureInfo.InvariantCulture);
+        }
+        catch(Exception)
+        {
+            throw new Exception("Не удалось установить версию файла");
+        }
+    }
+
+    public bool Internet(){
+      try
+      {
+          Dns.GetHostEntry("crawler-site.example");
+          return true;
+      }
+      catch (Exception)
+      {
+
+      }
+
+      return false;
+    }
+
+    public async void OpenUrlInBrowser(string url) {
+        try
+        {
+            await Task.Run(() => {
+              Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            });
+          }
+        catch (Exception)
+        {
+            MessageBox.Show("Не удалось открыть веб сайт", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    public async Task<bool> Download(string url, string destination){
+
+        var attempts = 0;
+        while (attempts < 3)
+        {
+           try 
+           {
+                using (var res = await _httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
+                {
+                    if(res.StatusCode == System.Net.HttpStatusCode.OK)
+                    {
+                        try
+                        {
+                          using (var streamToReadFrom = await _httpClient.GetStreamAsync(url))
+                          using (var streamToWriteTo = new FileStream(destination, FileMode.Create))
+                          {
+                            await streamToReadFrom.CopyToAsync(streamToWriteTo);
+                          }
+                        }
+                        catch (Exception)
+                        {
+                          return false;
+                        }
+                        
+                        return true;
+                    }
+                }
+           }
+           catch(Exception)
+           {
+           }
+
+           attempts++;
+        }
+        
+        return false;
+    }
+     
+     public void Cmd(string line){
+        new Process {
+                StartInfo = new ProcessStartInfo {
+                    FileName = "cmd",
+                    Arguments = "/c " + line,
+                    WindowStyle = ProcessWindowStyle.Hidden
+                }
+            }.Start();
+      }
+}
