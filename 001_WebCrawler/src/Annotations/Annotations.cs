@@ -6,6 +6,11 @@ namespace WebCrawler.Annotations
     /// The attributes below carry no behaviour; they only mark code for analysis tools that read
     /// them.
     /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Property)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
     [AttributeUsage(AttributeTargets.Parameter)]
     public sealed class StructuredMessageTemplateAttribute : Attribute
     {

@@ -25,5 +25,38 @@ namespace WebCrawler.Helpers
         /// Был запущен процесс анализа
         /// </summary>
         public static bool IsHasBeenRunScanner { get; set; }
+
+        /// <summary>
+        /// Идёт очистка базы данных проекта
+        /// </summary>
+        public static bool ProcessRemoveInfoFromDatabase { get; set; }
+
+        public static void ScannerRunning() => ScannerState = ScannerStateStatus.Started;
+
+        public static void ScannerStopping() => ScannerState = ScannerStateStatus.Stopping;
+
+        public static void ScannerStopped() => ScannerState = ScannerStateStatus.Stopped;
+
+        private static bool _isUILocked;
+
+        /// <summary>
+        /// Runs the action unless another one started here is still running.
+        /// </summary>
+        public static async void UILocker(Func<Task> action)
+        {
+            if (_isUILocked)
+            {
+                return;
+            }
+            _isUILocked = true;
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                _isUILocked = false;
+            }
+        }
     }
 }

@@ -1078,7 +1078,7 @@ namespace WebCrawler.Services
                 }
 
                 string? sitemapUrl = null;
-                using (var resRobots = await _httpClient.GetByAttemptAsync(_settingService.Settings.Website.Url + "/robots.txt"))
+                using (var resRobots = await _httpClient.GetByAttemptAsync(_settingService.Settings.Website.Url + "/robots.txt", _settingService.Settings.Scanner.Attempts))
                 {
                     if (resRobots is null || resRobots.StatusCode != HttpStatusCode.OK)
                     {
@@ -1097,7 +1097,7 @@ namespace WebCrawler.Services
                         }
                     }
 
-                    using var resSitemap = await _httpClient.GetByAttemptAsync(sitemapUrl != null ? sitemapUrl : _settingService.Settings.Website.Url + "/sitemap.xml");
+                    using var resSitemap = await _httpClient.GetByAttemptAsync(sitemapUrl != null ? sitemapUrl : _settingService.Settings.Website.Url + "/sitemap.xml", _settingService.Settings.Scanner.Attempts);
                     {
                         // The sitemap must answer 200 with an XML media type, either text/xml or
                         // application/xml.
@@ -1120,7 +1120,7 @@ namespace WebCrawler.Services
             int code = 0;
             if (_httpClient != null)
             {
-                using (var response = await _httpClient.GetByAttemptAsync(url))
+                using (var response = await _httpClient.GetByAttemptAsync(url, _settingService.Settings.Scanner.Attempts))
                 {
                     code = (int?)response?.StatusCode ?? 0;
                 }

@@ -17,7 +17,6 @@ using WebCrawler.Models.MainWindow;
 using WebCrawler.Models.Project;
 using WebCrawler.Models.WebScanner;
 using WebCrawler.Tools;
-using WebCrawler.Utils;
 
 namespace WebCrawler.Services
 {
@@ -382,7 +381,7 @@ namespace WebCrawler.Services
                     while (!cancellationToken.IsCancellationRequested)
                     {
                         // Завершение задачи
-                        if (AppState.ScannerState != ScannerStateEnum.Started)
+                        if (AppState.ScannerState != ScannerStateStatus.Started)
                         {
                             // A state change cancels the shared token. Workers then stop after
                             // their current request, and the worker request loop leaves on the
@@ -635,7 +634,7 @@ namespace WebCrawler.Services
 
                                                 htmlParser.LoadHtml(content);
 
-                                                var locElements = htmlParser.FindHtmlElements("loc", new HtmlParserSearchOptions(HtmlParserWhatGet.InnerText));
+                                                var locElements = htmlParser.FindHtmlElements("loc", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyContent));
 
                                                 if (locElements != null && locElements.Count > 0)
                                                 {
@@ -735,11 +734,11 @@ namespace WebCrawler.Services
                                                 htmlParser.RemoveContentInHtmlElements(["script", "style", "svg", "pre", "form", "noscript", "video", "audio"]);
 
                                                 // Парсинг метатегов
-                                                HtmlElement? htmlHead = htmlParser.FindHtmlElement(page.Content.HtmlRaw, "head", new HtmlParserSearchOptions(HtmlParserWhatGet.InnerText));
+                                                HtmlElement? htmlHead = htmlParser.FindHtmlElement(page.Content.HtmlRaw, "head", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyContent));
                                                 if (htmlHead?.Content != null)
                                                 {
                                                     head = htmlHead.Content;
-                                                    metaTags = htmlParser.FindHtmlElements(head, "meta", new HtmlParserSearchOptions(HtmlParserWhatGet.Nothing));
+                                                    metaTags = htmlParser.FindHtmlElements(head, "meta", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyAttributes));
                                                     if (metaTags != null)
                                                     {
                                                         page.Content.MetaTags = metaTags.ToArray();
@@ -784,7 +783,7 @@ namespace WebCrawler.Services
                                             // Парсинг Canonical из ссылок
                                             if (head != null && page is { StatusCode: 200, ContentType: "text/html" })
                                             {
-                                                HtmlParserSearchOptions searchOption = new(HtmlParserWhatGet.Nothing);
+                                                HtmlParserSearchOptions searchOption = new(HtmlParserWhatGet.GetOnlyAttributes);
 
                                                 HtmlElement[]? linkElements = htmlParser.FindHtmlElements(head, "link", searchOption)?.Where(x => x.GetAttribute("rel") == "canonical").ToArray();
 

@@ -104,7 +104,7 @@ public partial class ProjectTool
 
         List<WebScannerPageUrlModel> links = new List<WebScannerPageUrlModel>();
 
-        HtmlParserSearchOptions options = new(HtmlParserWhatGet.Attribute);
+        HtmlParserSearchOptions options = new(HtmlParserWhatGet.GetOnlyAttributes);
         // A relative UrlNormalized is joined to the site root by plain concatenation, so the
         // setting Url and the path must not both carry or both lack the joining slash. The Uri
         // constructor throws on a malformed result, and that throw is not caught here.
@@ -253,7 +253,7 @@ public partial class ProjectTool
 
         if (headContent != null)
         {
-            var titleData = _htmlParser.FindHtmlElements(headContent, "title", new(HtmlParserWhatGet.Content));
+            var titleData = _htmlParser.FindHtmlElements(headContent, "title", new(HtmlParserWhatGet.GetOnlyContent));
             // Only the first <title> is used for the text, but TitleCount records how many there
             // are so duplicates can be reported.
             var titleRaw = titleData?[0].Content;
@@ -308,12 +308,12 @@ public partial class ProjectTool
             }
 
             // image
-            pageContent.ImageList = _htmlParser.FindHtmlElements("img", new(HtmlParserWhatGet.Attribute))?.ToArray();
+            pageContent.ImageList = _htmlParser.FindHtmlElements("img", new(HtmlParserWhatGet.GetOnlyAttributes))?.ToArray();
 
             // h
             List<HtmlElement> hElementList = new List<HtmlElement>();
 
-            var h1List = _htmlParser.FindHtmlElements("h1", new(HtmlParserWhatGet.Content | HtmlParserWhatGet.Attribute));
+            var h1List = _htmlParser.FindHtmlElements("h1", new(HtmlParserWhatGet.GetAttributesAndContent));
             if (h1List != null)
             {
                 // As with the title, only the first h1 supplies H1 and H1Hash, but every h1 is
@@ -482,7 +482,7 @@ public partial class ProjectTool
     {
         List<WebScannerPageUrlModel> links = new List<WebScannerPageUrlModel>();
 
-        string? baseUrl = _htmlParser.FindHtmlElement("base", new(HtmlParserWhatGet.Attribute))?.GetAttribute("href");
+        string? baseUrl = _htmlParser.FindHtmlElement("base", new(HtmlParserWhatGet.GetOnlyAttributes))?.GetAttribute("href");
         if (baseUrl != null)
         {
             // A base containing "./" or "../" is rebuilt from the page's folder. Each "../" drops
@@ -518,7 +518,7 @@ public partial class ProjectTool
         // The page's own folder, ending in '/', is used for relative links when there is no base.
         // When UrlNormalized is null it falls back to "/".
         string currentUrl = pageModel.UrlNormalized?.Substring(0, pageModel.UrlNormalized.LastIndexOf('/') + 1) ?? "/";
-        var anchors = _htmlParser.FindHtmlElements("a", new(HtmlParserWhatGet.Attribute)) ?? [];
+        var anchors = _htmlParser.FindHtmlElements("a", new(HtmlParserWhatGet.GetOnlyAttributes)) ?? [];
         if (anchors == null || anchors.Count == 0)
         {
             return links;

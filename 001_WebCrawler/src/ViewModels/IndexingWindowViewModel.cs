@@ -977,18 +977,18 @@ namespace WebCrawler.ViewModels
                 // failure in any stage is logged under 510 and the run goes on to save data.
                 await _alertService.CheckProject(
                     webScanner,
-                    onHandleStart: () => CrawlerLog.Set(510, "Проверка на ошибки (этап 1/3)...", CrawlerLogType.Warning),
-                    onHandleReport: (c, i, p) => CrawlerLog.Set(510, $"Проверка на ошибки (этап 1/3)... {c}/{i} {p}%", CrawlerLogType.Warning),
-                    onHandleFinish: () => {
+                    startStage1: () => CrawlerLog.Set(510, "Проверка на ошибки (этап 1/3)...", CrawlerLogType.Warning),
+                    progressStage1: (c, i, p) => CrawlerLog.Set(510, $"Проверка на ошибки (этап 1/3)... {c}/{i} {p}%", CrawlerLogType.Warning),
+                    startStage2: () => {
                         CrawlerLog.Set(510, "Проверка на ошибки (этап 1/3)... готово!", CrawlerLogType.Info);
                         CrawlerLog.Set(511, "Проверка на ошибки (этап 2/3)...", CrawlerLogType.Warning);
                     },
-                    onDuplicateHandleReport: (c, i, p) => CrawlerLog.Set(511, $"Проверка на ошибки (этап 2/3)... {c}/{i} {p}%", CrawlerLogType.Warning),
-                    onDuplicateHandleFinish: () => {
+                    progressStage2: (c, i, p) => CrawlerLog.Set(511, $"Проверка на ошибки (этап 2/3)... {c}/{i} {p}%", CrawlerLogType.Warning),
+                    startStage3: () => {
                         CrawlerLog.Set(511, "Проверка на ошибки (этап 2/3)... готово!", CrawlerLogType.Info);
                         CrawlerLog.Set(512, "Проверка на ошибки (этап 3/3)...", CrawlerLogType.Warning);
                     },
-                    duplicateExceptionHandlerReport: (c, i, p) => CrawlerLog.Set(512, $"Проверка на ошибки (этап 3/3)... {c}/{i} {p}%", CrawlerLogType.Warning),
+                    progressStage3: (c, i, p) => CrawlerLog.Set(512, $"Проверка на ошибки (этап 3/3)... {c}/{i} {p}%", CrawlerLogType.Warning),
                     httpClient: httpClient);
 
                 CrawlerLog.Set(512, "Проверка на ошибки (этап 3/3)... готово!", CrawlerLogType.Info);

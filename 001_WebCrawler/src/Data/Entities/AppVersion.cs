@@ -1,0 +1,7 @@
+namespace WC.Data.Entities
+{
+    public class AppVersion
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebCrawler.Models.MainWindow
+{
+  public class FilterPageInternalModel
+  {
+    public int? ContentAlertCode { get; set; }
+  }
+}
