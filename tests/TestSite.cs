@@ -22,6 +22,7 @@ public sealed class TestSite : IDisposable
         probe.Stop();
         Root = $"http://127.0.0.1:{port}/";
         _listener.Prefixes.Add(Root);
+        _listener.Prefixes.Add($"http://localhost:{port}/");
         _listener.Start();
         _ = Task.Run(Loop);
     }
