@@ -28,6 +28,9 @@ public sealed class CrawlerHost : IDisposable
     public LicenseService License { get; }
     public ProjectService Project { get; }
 
+    /// <summary>The scanner's counters after the last crawl: all, executed, internal, external, redirects, files, errors.</summary>
+    public int[] Counters { get; } = new int[7];
+
     public CrawlerHost()
     {
         System.IO.Directory.CreateDirectory(Directory);
@@ -63,10 +66,19 @@ public sealed class CrawlerHost : IDisposable
         var scanner = new WebScannerModel { Settings = Setting.Settings };
         using var client = HttpClientFactory.CreateClient("HttpClient-2");
         client.Timeout = TimeSpan.FromMilliseconds(Setting.Settings.Scanner.Timeout);
+        Array.Clear(Counters);
         AppState.ScannerRunning();
         try
         {
-            await Project.RunScanner(client, scanner, (_, _, _, _, _, _, _, _) => { });
+            await Project.RunScanner(client, scanner, (_, a, b, c, d, e, f, g) =>
+            {
+                // The counters only grow; the callback runs on several tasks at once.
+                lock (Counters)
+                {
+                    int[] now = [a, b, c, d, e, f, g];
+                    for (int i = 0; i < now.Length; i++) Counters[i] = Math.Max(Counters[i], now[i]);
+                }
+            });
         }
         finally
         {

@@ -745,10 +745,10 @@ namespace WebCrawler.Services
                             AddAlert(page.Id, 1013);
                         }
 
-                        // The matches include the page itself, so a duplicate needs another page
-                        // with the same hash. When canonicals are followed, a duplicate is excused
-                        // if IsExistsCanonicalProblem returns true.
-                        var pagesEX = pages.Where(x => x.Content?.TitleHash == content.TitleHash ).ToArray();
+                        // The matches leave out the page itself: IsExistsCanonicalProblem takes only
+                        // the other candidates, as in CheckContentIdentity. When canonicals are
+                        // followed, a duplicate is excused if IsExistsCanonicalProblem returns true.
+                        var pagesEX = pages.Where(x => x.Id != page.Id && x.Content?.TitleHash == content.TitleHash ).ToArray();
 
                         if (isFollowCanonical)
                         {
@@ -795,7 +795,7 @@ namespace WebCrawler.Services
                     AddAlert(page.Id, 1036);
                 }
 
-                var pagesEX = pages.Where(x => x.Content?.DescriptionHash == content.DescriptionHash ).ToArray();
+                var pagesEX = pages.Where(x => x.Id != page.Id && x.Content?.DescriptionHash == content.DescriptionHash ).ToArray();
 
                 if (isFollowCanonical)
                 {
@@ -846,7 +846,7 @@ namespace WebCrawler.Services
                             AddAlert(page.Id, 1043);
                         }
 
-                        var pagesEX = pages.Where(x => x.Content?.H1Hash == content.H1Hash).ToArray();
+                        var pagesEX = pages.Where(x => x.Id != page.Id && x.Content?.H1Hash == content.H1Hash).ToArray();
 
                         if (isFollowCanonical)
                         {

@@ -279,7 +279,7 @@ namespace WebCrawler.Services
             }
             catch (Exception)
             {
-
+                resultKey = 0;
             }
             return false;
         }
