@@ -19,14 +19,6 @@ public class DialogOpenedEventArgs : EventArgs
 /// <summary>Raised before the dialog closes; <see cref="Cancel"/> keeps it open.</summary>
 public class DialogClosingEventArgs : EventArgs
 {
-    public DialogClosingEventArgs(object parameter)
-    {
-        Parameter = parameter;
-    }
-
-    /// <summary>What Close or CloseDialogCommand was given.</summary>
-    public object Parameter { get; }
-
     public bool IsCancelled { get; private set; }
 
     public void Cancel() => IsCancelled = true;
@@ -35,11 +27,4 @@ public class DialogClosingEventArgs : EventArgs
 /// <summary>Raised after the dialog has closed.</summary>
 public class DialogClosedEventArgs : EventArgs
 {
-    public DialogClosedEventArgs(object parameter)
-    {
-        Parameter = parameter;
-    }
-
-    /// <summary>What Close or CloseDialogCommand was given; also the result of Show.</summary>
-    public object Parameter { get; }
 }

@@ -90,15 +90,13 @@ public class DialogHost : ContentControl
     }
 
     /// <summary>Closes the open dialog of the host with this identifier; Show then returns null.</summary>
-    public static void Close(object identifier) => Close(identifier, null);
-
     /// <exception cref="InvalidOperationException">No loaded host has this identifier, or its dialog is not open.</exception>
-    public static void Close(object identifier, object parameter)
+    public static void Close(object identifier)
     {
         var host = FindHost(identifier);
         if (host._session is null)
             throw new InvalidOperationException($"The DialogHost \"{identifier}\" has no open dialog.");
-        host.CloseDialog(parameter);
+        host.CloseDialog(null);
     }
 
     public override void OnApplyTemplate()
@@ -110,15 +108,8 @@ public class DialogHost : ContentControl
     }
 
     private static DialogHost FindHost(object identifier)
-    {
-        var hosts = LoadedHosts.Where(h => Equals(h.Identifier, identifier)).ToList();
-        return hosts.Count switch
-        {
-            0 => throw new InvalidOperationException($"No loaded DialogHost has the identifier \"{identifier}\"."),
-            1 => hosts[0],
-            _ => throw new InvalidOperationException($"Several loaded DialogHosts have the identifier \"{identifier}\"."),
-        };
-    }
+        => LoadedHosts.FirstOrDefault(h => Equals(h.Identifier, identifier))
+           ?? throw new InvalidOperationException($"No loaded DialogHost has the identifier \"{identifier}\".");
 
     private Task<object> Open(object content,
         DialogOpenedEventHandler opened, DialogClosingEventHandler closing, DialogClosedEventHandler closed)
@@ -145,7 +136,7 @@ public class DialogHost : ContentControl
         if (session is null)
             return;
 
-        var closingArgs = new DialogClosingEventArgs(parameter);
+        var closingArgs = new DialogClosingEventArgs();
         session.Closing?.Invoke(this, closingArgs);
         if (closingArgs.IsCancelled || !ReferenceEquals(session, _session))
             return;
@@ -163,7 +154,7 @@ public class DialogHost : ContentControl
                     Keyboard.Focus(restore);
             }));
 
-        session.Closed?.Invoke(this, new DialogClosedEventArgs(parameter));
+        session.Closed?.Invoke(this, new DialogClosedEventArgs());
         session.Result.TrySetResult(parameter);
     }
 
