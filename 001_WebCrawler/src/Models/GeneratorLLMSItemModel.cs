@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows;
 using WebCrawler.Helpers;
 
 namespace WebCrawler.Models
@@ -13,6 +14,10 @@ namespace WebCrawler.Models
     public int Id { get; set; }
     public List<GeneratorLLMSItemModel> Children { get; set; }
     public int Level { get; set; }
+    /// <summary>
+    /// Indent of 14 pixels per level, as in the sitemap tree.
+    /// </summary>
+    public Thickness LevelThickness { get { return new Thickness(Level * 14, 0, 0, 0); } }
 
     public string Url { get; set; }
     public string Path { get; set; }
