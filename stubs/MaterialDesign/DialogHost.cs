@@ -52,6 +52,8 @@ public class DialogHost : ContentControl
 
     static DialogHost()
     {
+        // Its own style key, so that no theme's ContentControl style replaces the template below.
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(DialogHost), new FrameworkPropertyMetadata(typeof(DialogHost)));
         TemplateProperty.OverrideMetadata(typeof(DialogHost), new FrameworkPropertyMetadata(CreateTemplate()));
     }
 

@@ -8,9 +8,10 @@ public class CrawlTests
 {
     /// <summary>
     /// One site for the crawls with default and with changed settings. "localhost" on the same port
-    /// stands for another host; a path the switch does not name is an empty page.
+    /// stands for another host; a path the switch does not name is an empty page. The User-Agent of
+    /// each robots.txt request goes into <paramref name="robotsUserAgents"/>.
     /// </summary>
-    private static TestSite RichSite() => new((req, res) =>
+    private static TestSite RichSite(List<string?>? robotsUserAgents = null) => new((req, res) =>
     {
         string root = req.Url!.GetLeftPart(UriPartial.Authority), other = root.Replace("127.0.0.1", "localhost");
         string Html(string head, string body)
@@ -22,6 +23,7 @@ public class CrawlTests
         switch (req.Url.AbsolutePath)
         {
             case "/robots.txt":
+                robotsUserAgents?.Add(req.UserAgent);
                 res.ContentType = "text/plain";
                 return $"User-agent: Googlebot\nDisallow: /g\nUser-agent: *\nDisallow: /private\nSitemap: {root}/map.xml";
             case "/map.xml":
@@ -52,7 +54,8 @@ public class CrawlTests
     [Fact]
     public async Task CrawlsARichSiteWithDefaultSettings()
     {
-        using var site = RichSite();
+        var robotsUserAgents = new List<string?>();
+        using var site = RichSite(robotsUserAgents);
         using var host = new CrawlerHost();
         var url = site.Root.TrimEnd('/');
         await host.OpenProject(url);
@@ -82,9 +85,10 @@ public class CrawlTests
         Assert.Equal("text/sitemap", pages["/map.xml"].ContentType);
         Assert.Equal(200, pages["/from-map"].StatusCode);
         Assert.False(pages.ContainsKey("/sitemap.xml"));
-        // robots.txt: the agent chosen is "*", so /private is left unfetched and /g is crawled
+        // robots.txt: fetched with the chosen User-Agent, and the agent chosen is "*", so /private is left unfetched and /g is crawled
         Assert.Equal((0, "/private"), (pages["/private"].StatusCode, pages["/private"].RobotsRulesProhibitsIndexing["*"]));
         Assert.Equal(200, pages["/g"].StatusCode);
+        Assert.Equal([host.Setting.Settings.Scanner.UserAgentList["Google Chrome"]], robotsUserAgents);
         // noindex by header and by meta tag is recorded, but not followed by default
         Assert.True(pages["/xr"].IsXRobotsTagProhibitsIndexing);
         Assert.True(pages["/mn"].IsMetaTagProhibitsIndexing);

@@ -49,6 +49,7 @@ namespace WebCrawler.Services
 
             using var client = _httpClientFactory.CreateClient("HttpClient-2");
             client.Timeout = TimeSpan.FromMilliseconds(10000);
+            client.DefaultRequestHeaders.UserAgent.TryParseAdd(userAgentName);
             // Up to 3 attempts, each limited by the 10 second timeout set above.
             using var response = await client.GetByAttemptAsync(_settingService.Settings.Website.Url + "/robots.txt", 3);
             

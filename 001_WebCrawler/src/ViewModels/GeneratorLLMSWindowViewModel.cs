@@ -742,7 +742,7 @@ namespace WebCrawler.ViewModels
                         // The heading and intro use the first selected page's title and
                         // description; with no selected pages this index throws and the error is
                         // shown in the message box.
-                        content.Append($"#{pages[0].Title}");
+                        content.Append($"# {pages[0].Title}");
                         content.Append("\n> Файл сгенерирован инструментом: FriendlySpider: https://llms-generator.example/");
                         content.Append($"\n\n{pages[0].Description}");
                         content.Append("\n\n## Основные страницы");

@@ -995,14 +995,16 @@ namespace WebCrawler.ViewModels
                 // FirstOrDefault can give null when the id is missing, and the next line then
                 // throws into the catch.
                 var currentP = _projectService.Project.Pages?.FirstOrDefault(x => x.Id == page.Id);
+                var urlListInPage = new List<string>();
                 if (currentP.ContentUrlIdHashSetInPage is { Count: > 0 }) {
 
                     foreach (var item in currentP.ContentUrlIdHashSetInPage)
                     {
                         if (_projectService.Project.UrlDictionary.TryGetValue(item, out var val))
-                            PageInfo.UrlListInPage.Add(val.Path);
+                            urlListInPage.Add(val.Path);
                     }
                 }
+                PageInfo.UrlListInPage = urlListInPage;
 
                 PageInfo.Errors = _alertService.GetAlertsByPageId(page.Id);
                 PageInfo.ErrorCount = PageInfo.Errors.Sum(x => x.Count);
@@ -1029,14 +1031,16 @@ namespace WebCrawler.ViewModels
                                                                             && x.ContentUrlIdHashSetInPage != null
                                                                             && page.UrlOriginalIdArray.Any(a => x.ContentUrlIdHashSetInPage.Contains(a))).Select(s => porojectUrl + s.UrlNormalized).ToList() ?? []; 
 
+                var urlListInPage = new List<string>();
                 if (page.ContentUrlIdHashSetInPage is { Count: > 0 })
                 {
                     foreach (var item in page.ContentUrlIdHashSetInPage)
                     {
                         if (_projectService.Project.UrlDictionary?.TryGetValue(item, out var val) ?? false)
-                            PageInfo.UrlListInPage.Add(val.Path);
+                            urlListInPage.Add(val.Path);
                     }
                 }
+                PageInfo.UrlListInPage = urlListInPage;
 
                 // Duplicates are kept in the per-project database, opened by settings id for this
                 // one query.
