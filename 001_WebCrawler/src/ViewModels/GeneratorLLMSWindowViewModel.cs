@@ -165,9 +165,9 @@ namespace WebCrawler.ViewModels
 
                     // A page without a query is matched against its own segments minus the last
                     // one, i.e. its parent directory; a page with a query keeps all segments, so
-                    // "/a/b?x=1" looks for "/a/b" as parent. The leading 17 in every hash array
-                    // means even "/" yields a one-element array, so "/" itself gets an empty
-                    // lookup key and no parent.
+                    // "/a/b?x=1" looks for "/a/b" as parent and is never a parent itself. The
+                    // leading 17 in every hash array means even "/" yields a one-element array, so
+                    // "/" itself gets an empty lookup key and no parent.
                     var pathSegments = page.Query == null ? page.PathSegmentsHashCode[..^1] : page.PathSegmentsHashCode;
 
                     // Cache of segment keys already resolved to a parent page, so siblings sharing
@@ -199,7 +199,7 @@ namespace WebCrawler.ViewModels
 
                         foreach (var item in pages)
                         {
-                            if (item.PathSegmentsHashCode.ArrayEqual(pathSegments))
+                            if (item.Query == null && item.PathSegmentsHashCode.ArrayEqual(pathSegments))
                             {
                                 if (item.Children == null)
                                 {

@@ -102,7 +102,7 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
             {
                 // A page without a query looks for its parent under its path minus the last
                 // segment. A page with a query looks under its own full path, so "/a?x=1" hangs
-                // under "/a".
+                // under "/a"; a page with a query is never a parent.
                 var pathSegments = page.Query == null ? page.PathSegmentsHashCode[..^1] : page.PathSegmentsHashCode;
                 // Pairs cache the parent already found for a segment prefix, so siblings skip the
                 // linear scan over all pages.
@@ -128,7 +128,7 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
                         // materialized with ToArray before this loop for that reason.
                         foreach (var page2 in pages)
                         {
-                            if (!page2.PathSegmentsHashCode.ArrayEqual(pathSegments)) continue;
+                            if (page2.Query != null || !page2.PathSegmentsHashCode.ArrayEqual(pathSegments)) continue;
                             var parent = page2;
                             parent.Children ??= [];
                             page2.Children.Add(page);
