@@ -112,7 +112,7 @@ public class HtmlParser
                             {
                                 // Only the first '=' separates name from value; the rest are
                                 // joined back below, so href=a?b=c keeps the value "a?b=c".
-                                var attrs = m.Value.Split("=", StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+                                var attrs = m.Value.Split("=", StringSplitOptions.TrimEntries);
                                 if (attrs.Length == 1)
                                 {
                                     // Attribute names are lowercased and TryAdd keeps the first

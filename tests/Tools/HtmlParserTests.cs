@@ -9,7 +9,7 @@ public class HtmlParserTests
     public void FindsElementsWithAttributesAndContentIncludingNestedOfSameName()
     {
         var parser = new HtmlParser();
-        parser.LoadHtml("<DIV id=\"a\" class='x' hidden data-u=\"a?b=c\"><div>inner</div>tail</div><p>t</p>");
+        parser.LoadHtml("<DIV id=\"a\" class='x' hidden data-u=\"a?b==c=\"><div>inner</div>tail</div><p>t</p>");
 
         var divs = parser.FindHtmlElements("div", new HtmlParserSearchOptions(HtmlParserWhatGet.GetAttributesAndContent));
 
@@ -17,7 +17,7 @@ public class HtmlParserTests
         Assert.Equal("a", divs[0].GetAttribute("id"));
         Assert.Equal("x", divs[0].GetAttribute("class"));
         Assert.True(divs[0].Attributes!.ContainsKey("hidden"));
-        Assert.Equal("a?b=c", divs[0].GetAttribute("data-u"));
+        Assert.Equal("a?b==c=", divs[0].GetAttribute("data-u"));
         Assert.Equal("<div>inner</div>tail", divs[0].Content);
         Assert.Equal("inner", divs[1].Content);
         Assert.Null(divs[1].Attributes);

@@ -1054,7 +1054,7 @@ namespace WebCrawler.Services
                 // serve content.
                 if (_settingService.Settings.Website.Domain.StartsWith("www"))
                 {
-                    int statusCode = await GetHttpStatusCode(_settingService.Settings.Website.Protocol + "://" + _settingService.Settings.Website.Domain);
+                    int statusCode = await GetHttpStatusCode(_settingService.Settings.Website.Protocol + "://" + _settingService.Settings.Website.Domain[4..]);
                     if (statusCode >= 200 && statusCode < 300)
                     {
                         AddAlert(0, 100001);

@@ -195,7 +195,7 @@ namespace WebCrawler.Services
                         string? url = href1;
                         if (url.IndexOf("//", StringComparison.InvariantCulture) == 0)
                         {
-                            url = Settings.Website.Protocol + url;
+                            url = Settings.Website.Protocol + ":" + url;
                         }
                         else if (url.IndexOf("/", StringComparison.InvariantCulture) == 0)
                         {
