@@ -184,4 +184,25 @@ public class AlertTests
         await CrawlAndCheck(host, site);
         Assert.Equal([100010, 100020], host.Alerts.AlertDictionary[0].Select(x => x.Code).Order());
     }
+
+    [Fact]
+    public async Task OpenGraphImageOfAnotherSizeThanDeclaredIsFlaggedAndAFailedAlertSaveIsReported()
+    {
+        using var site = new TestSite(new Dictionary<string, string> { ["/"] = "<html><head><title>Home</title></head><body><h1>Home</h1></body></html>" });
+        using var host = new CrawlerHost();
+        await host.OpenProject(site.Root.TrimEnd('/'));
+        var scanner = await host.Crawl();
+        scanner.TreeRedirects = TreeRedirectBuilder.BuildTreeRedirects(scanner, host.Setting.Settings);
+        var home = scanner.Pages.Single(x => x.UrlNormalized == "/");
+        // an https image of the site that was fetched as 1200x630, declared as 600x315
+        home.Content.OpenGraph = new() { Images = [new() { Url = new() { Url = "https://site/i.png", Status = 200, ContentType = "image/png", Width = 1200, Height = 630 }, Width = 600, Height = 315 }] };
+        using var client = host.HttpClientFactory.CreateClient("HttpClient-2");
+        Task Check() => host.Alerts.CheckProject(scanner, () => { }, (_, _, _) => { }, () => { }, (_, _, _) => { }, () => { }, (_, _, _) => { }, client);
+
+        await Check();
+        Assert.Contains(10104, host.Alerts.AlertDictionary[home.Id].Select(x => x.Code));
+
+        // checked again without clearing the project, the same alert rows cannot be saved
+        await Assert.ThrowsAnyAsync<Microsoft.EntityFrameworkCore.DbUpdateException>(Check);
+    }
 }

@@ -30,7 +30,7 @@ public class CrawlTests
                 res.ContentType = "application/xml";
                 return $"<?xml version=\"1.0\"?><urlset><url><loc>{root}/from-map</loc></url></urlset>";
             case "/":
-                var links = new[] { "/a", "/r1", "/missing", "/g", "/private", "/xr", "/mn", "/c/rel", "/c/host", "/c/query", "/c/hash", "/c/two" };
+                var links = new[] { "/a", "/r1", "/missing", "/g", "/private", "/xr", "/mn", "/c/rel", "/c/host", "/c/query", "/c/hash", "/c/two", "/base" };
                 return Html("<link rel=\"stylesheet\" href=\"/s.css\"><script src=\"/j.js\"></script>",
                     string.Concat(links.Select(x => $"<a href=\"{x}\">{x}</a> ")) + $"<a href=\"{other}/\" rel=\"nofollow\">other</a><img src=\"/i.png\" alt=\"i\">");
             case "/a": return Html($"<link rel=\"canonical\" href=\"{root}/a\">", "<h1>A</h1><a href=\"/\">home</a>");
@@ -44,6 +44,7 @@ public class CrawlTests
             case "/c/query": return Canonical(root + "/a?x=1");
             case "/c/hash": return Canonical(root + "/a#x");
             case "/c/two": return Html($"<link rel=\"canonical\" href=\"{root}/a\"><link rel=\"canonical\" href=\"{root}/a\">", "");
+            case "/base": return Html("<base href=\"http://\">", "<a href=\"/a\">a</a>");
             case "/s.css": res.ContentType = "text/css"; return "body{}";
             case "/j.js": res.ContentType = "text/javascript"; return "var x;";
             case "/i.png": res.ContentType = "image/png"; return "png";
@@ -60,7 +61,7 @@ public class CrawlTests
         var url = site.Root.TrimEnd('/');
         await host.OpenProject(url);
 
-        WebScannerModel scanner = await host.Crawl();
+        WebScannerModel scanner = await host.Crawl().WaitAsync(TimeSpan.FromSeconds(60));
 
         var pages = scanner.Pages.ToDictionary(x => x.UrlNormalized);
         // internal pages through links, and a 404 counted as the only error
@@ -68,6 +69,9 @@ public class CrawlTests
         Assert.Equal(200, pages["/c/two"].StatusCode);
         Assert.Equal(404, pages["/missing"].StatusCode);
         Assert.Equal(1, host.Counters[6]);
+        // a page whose links cannot be read (its base address has no host) stops no worker: the crawl
+        // ends, and every page but the one robots.txt disallows is fetched
+        Assert.Equal(["/private"], scanner.Pages.Where(x => x.StatusCode == 0).Select(x => x.UrlNormalized));
         // external link: status and nofollow
         var externalPage = Assert.Single(scanner.Pages, x => !x.IsInternal);
         Assert.Equal((url + "/").Replace("127.0.0.1", "localhost"), externalPage.UrlNormalized);
@@ -174,5 +178,15 @@ public class CrawlTests
 
         Assert.True(scanner.Pages.Length > 300);
         Assert.Equal(300, scanner.Pages.Count(x => x.StatusCode != 0));
+    }
+
+    [Fact]
+    public void SecondLinkReaderResolvesARelativeLinkAgainstThePageFolder()
+    {
+        var parser = new global::Tools.HtmlParser();
+        parser.LoadHtml("<a href=\"../b/./c\">c</a>");
+        var setting = new SettingModel { Website = { Url = "http://localhost", Domain = "localhost", Protocol = "http" } };
+        var links = new WebCrawler.Tools.ProjectTool(parser, setting, new WebCrawler.Tools.HashTool()).GetLinkListFromPage2(new WebScannerPageModel { UrlNormalized = "/a/x/p" });
+        Assert.Equal("/a/b/c", Assert.Single(links).Normalized);
     }
 }

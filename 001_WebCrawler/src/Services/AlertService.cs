@@ -461,9 +461,10 @@ public class AlertService
             }
             catch (Exception)
             {
-                // If saving fails, the transaction is rolled back and the exception is not
-                // rethrown. The in-memory indexes set above stay in place either way.
+                // If saving fails, the transaction is rolled back and the exception is rethrown
+                // to the caller. The in-memory indexes set above stay in place either way.
                 await tran.RollbackAsync();
+                throw;
             }
         }
        );

@@ -434,9 +434,9 @@ namespace WebCrawler.Services
                                 AddAlert(page.Id, 10133);
                             }
 
-                            if (height == null && width != null)
+                            if (height != null && width != null)
                             {
-                                if (item.Url != null && item.Url.Errors == null)
+                                if (item.Url != null && item.Url.Errors.Count == 0)
                                 {
                                     if (item.Url.Status != null && item.Url.Status == 200)
                                     {
@@ -447,7 +447,7 @@ namespace WebCrawler.Services
                                     }
                                 }
 
-                                if (item.SecureUrl != null && item.SecureUrl.Errors == null)
+                                if (item.SecureUrl != null && item.SecureUrl.Errors.Count == 0)
                                 {
                                     if (item.SecureUrl.Status != null && item.SecureUrl.Status == 200)
                                     {

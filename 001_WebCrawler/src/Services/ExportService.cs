@@ -29,7 +29,7 @@ namespace WebCrawler.Services
                     {
                         foreach (var item in list)
                         {
-                            sw.WriteLine("\"" + string.Join("\";\"", item) + "\"");
+                            sw.WriteLine("\"" + string.Join("\";\"", item.Select(x => x?.Replace("\"", "\"\""))) + "\"");
                         }
                     }
                 }

@@ -500,499 +500,508 @@ namespace WebCrawler.Services
                             {
                                 flags[ii] = false;
 
-                                // Буфер для хранения страниц для добавления в storage с Canonical ссылкой
-                                string? html = null;
-
-                                // Internal pages store a site-relative path and are prefixed with
-                                // the site URL. External pages already start with "http".
-                                string href = page.UrlNormalized.StartsWith("http") ? page.UrlNormalized : settings.Website.Url + page.UrlNormalized;
-                                taskStopwatch.Restart();
-                                using HttpResponseMessage? httpResponseMessage = await client.GetByAttemptAsync(href, settingAttempts, cancellationToken);
-
-                                // Ошибка сервера
-                                if (httpResponseMessage == null)
+                                try
                                 {
-                                    // 600 is the status used for a request that produced no
-                                    // response after all attempts. The page then counts as an
-                                    // error because it falls outside 200 to 308.
-                                    page.StatusCode = 600;
-                                }
-                                else
-                                {
-                                    // Время загрузки страницы
-                                    taskStopwatch.Stop();
-                                    page.ResponseTime = taskStopwatch.ElapsedMilliseconds;
-                                    page.StatusCode = (int)httpResponseMessage.StatusCode;
-                                    page.ContentType = httpResponseMessage.Content.Headers.ContentType?.MediaType;
-                                    page.ContentLength = httpResponseMessage.Content.Headers.ContentLength;
-                                    page.LastModified = httpResponseMessage.Content.Headers.LastModified;
+                                    // Буфер для хранения страниц для добавления в storage с Canonical ссылкой
+                                    string? html = null;
 
-                                    if (page.IsInternal && httpResponseMessage.Headers.TryGetValues("X-Robots-Tag", out var values))
+                                    // Internal pages store a site-relative path and are prefixed with
+                                    // the site URL. External pages already start with "http".
+                                    string href = page.UrlNormalized.StartsWith("http") ? page.UrlNormalized : settings.Website.Url + page.UrlNormalized;
+                                    taskStopwatch.Restart();
+                                    using HttpResponseMessage? httpResponseMessage = await client.GetByAttemptAsync(href, settingAttempts, cancellationToken);
+
+                                    // Ошибка сервера
+                                    if (httpResponseMessage == null)
                                     {
-                                        // X-Robots-Tag values can be comma-separated across
-                                        // several headers. Both "noindex" and "none" forbid
-                                        // indexing, and the comparison ignores case.
-                                        HashSet<string> xRobotsTagValues = values.SelectMany(x => x.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)).Select(x => x.ToLower()).ToHashSet();
-                                        page.IsXRobotsTagProhibitsIndexing = xRobotsTagValues.Contains("noindex") || xRobotsTagValues.Contains("none");
-
-                                        // A page forbidden by the header is reported without the
-                                        // executed count and without link extraction.
-                                        if (settingFollowXRobotsTagRules && page.IsXRobotsTagProhibitsIndexing)
-                                        {
-                                            func(page, pageCount.Value, pageCountExecuted.Value, pageCountInternal.Value, pageCountExternal.Value, pageCountRedirect.Value, pageCountFile.Value, pageCountError.Value);
-                                            continue;
-                                        }
+                                        // 600 is the status used for a request that produced no
+                                        // response after all attempts. The page then counts as an
+                                        // error.
+                                        page.StatusCode = 600;
+                                        pageCountError.Increment();
                                     }
-
-                                    // 301, 302, 307, 308
-                                    if (page.StatusCode is 301 or 302 or 307 or 308)
+                                    else
                                     {
-                                        pageCountRedirect.Increment();
+                                        // Время загрузки страницы
+                                        taskStopwatch.Stop();
+                                        page.ResponseTime = taskStopwatch.ElapsedMilliseconds;
+                                        page.StatusCode = (int)httpResponseMessage.StatusCode;
+                                        page.ContentType = httpResponseMessage.Content.Headers.ContentType?.MediaType;
+                                        page.ContentLength = httpResponseMessage.Content.Headers.ContentLength;
+                                        page.LastModified = httpResponseMessage.Content.Headers.LastModified;
 
-                                        // Редирект
-                                        if (httpResponseMessage.Headers.Location != null)
+                                        if (page.IsInternal && httpResponseMessage.Headers.TryGetValues("X-Robots-Tag", out var values))
                                         {
-                                            try
+                                            // X-Robots-Tag values can be comma-separated across
+                                            // several headers. Both "noindex" and "none" forbid
+                                            // indexing, and the comparison ignores case.
+                                            HashSet<string> xRobotsTagValues = values.SelectMany(x => x.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)).Select(x => x.ToLower()).ToHashSet();
+                                            page.IsXRobotsTagProhibitsIndexing = xRobotsTagValues.Contains("noindex") || xRobotsTagValues.Contains("none");
+
+                                            // A page forbidden by the header is reported without the
+                                            // executed count and without link extraction.
+                                            if (settingFollowXRobotsTagRules && page.IsXRobotsTagProhibitsIndexing)
                                             {
-                                                // Location is resolved against the requesting URL,
-                                                // so a relative target becomes absolute.
-                                                if (Uri.TryCreate(new Uri(href), httpResponseMessage.Headers.Location, out Uri? locationUri))
-                                                {
-                                                    WebScannerRedirectItemModel current = new()
-                                                    {
-                                                        Path = href,
-                                                        Location = locationUri.GetCustomAbsolutePath(),
-                                                        StatusCode = page.StatusCode
-                                                    };
-
-                                                    // The redirect chain is followed until a hop has no
-                                                    // Location or its path was already recorded. TryAdd
-                                                    // failing on a repeated path is what stops loops
-                                                    // such as A→B→A.
-                                                    while (redirectDictionary.TryAdd(current.Path, current) && current.Location != null)
-                                                    {
-                                                        string current2Href = current.Location;
-                                                        current = new WebScannerRedirectItemModel { Path = current2Href };
-
-                                                        taskStopwatch.Restart();
-                                                        using HttpResponseMessage? resp = await client.GetByAttemptAsync(current.Path, settingAttempts);
-
-                                                        // При любой ошибке устанавливаем код 600
-                                                        taskStopwatch.Stop();
-                                                        current.StatusCode = resp == null ? 600 : (int)resp.StatusCode;
-                                                        current.ResponseTime = taskStopwatch.ElapsedMilliseconds;
-
-                                                        if (resp != null && resp.Headers.Location != null && Uri.TryCreate(new Uri(current.Path), resp.Headers.Location, out Uri? locationValueCurrent))
-                                                        {
-                                                            current.Location = locationValueCurrent.GetCustomAbsolutePath();
-                                                        }
-
-                                                        // Конечная внутренняя страница цепочки редиректов - добавить ссылку на неё
-                                                        if (current.StatusCode is not (301 or 302 or 307 or 308) && current.Path.StartsWith(settings.Website.Url))
-                                                        {
-                                                            html = $"<a href='{current.Path}'></a>";
-                                                        }
-                                                    }
-                                                }
-                                            }
-                                            catch (Exception)
-                                            {
-                                                // ignore
+                                                func(page, pageCount.Value, pageCountExecuted.Value, pageCountInternal.Value, pageCountExternal.Value, pageCountRedirect.Value, pageCountFile.Value, pageCountError.Value);
+                                                continue;
                                             }
                                         }
-                                    }
 
-                                    // Получение контента страниц (необходим для HTML и XML) и их скачивания
-                                    if (page is { StatusCode: 200 or 301 or 302 or 307 or 308 })
-                                    {
-                                        try
+                                        // 301, 302, 307, 308
+                                        if (page.StatusCode is 301 or 302 or 307 or 308)
                                         {
-                                            // Only internal HTML with status below 300 is
-                                            // downloaded and parsed for links. External HTML is
-                                            // checked for its status only.
-                                            if (page is { ContentType: "text/html", IsInternal: true, StatusCode: < 300 })
-                                            {
-                                                // Если тип страницы - html
+                                            pageCountRedirect.Increment();
 
-                                                // Получение содержимого
-                                                (string, long, long?) result = await projectTool.TryGetContent(httpResponseMessage, taskStopwatch);
-                                                html = result.Item1;
-                                                page.ContentLength = result.Item2;
-                                                page.DownloadTime = result.Item3;
-                                            }
-                                            else if (page.ContentType is "text/xml" or "application/xml")
-                                            {
-                                                // Если тип страницы - XML
-
-                                                // Получение содержимого
-                                                (string, long, long?) result = await projectTool.TryGetContent(httpResponseMessage, taskStopwatch);
-                                                string content = result.Item1;
-                                                page.ContentLength = result.Item2;
-                                                page.DownloadTime = result.Item3;
-
-                                                // Парсинг XML
-
-                                                htmlParser.LoadHtml(content);
-
-                                                var locElements = htmlParser.FindHtmlElements("loc", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyContent));
-
-                                                if (locElements != null && locElements.Count > 0)
-                                                {
-                                                    // Определяем тип: индекс или обычный sitemap
-                                                    var sitemapIndex = htmlParser.FindHtmlElement("sitemapindex");
-                                                    page.ContentType = sitemapIndex != null ? "text/sitemapindex" : "text/sitemap";
-
-                                                    // Формируем ссылки
-                                                    var sb = new StringBuilder();
-                                                    foreach (var loc in locElements)
-                                                    {
-                                                        // Every <loc> becomes a synthetic anchor, so sitemap
-                                                        // entries go through the same link pipeline as page
-                                                        // links.
-                                                        sb.AppendLine($"<a href='{loc.Content}'></a>");
-                                                    }
-
-                                                    html = sb.ToString();
-                                                }
-                                            }
-
-                                            // Получение контента страниц (необходим для css и js) и их скачивания
-                                            if (page.StatusCode == 200 && ((settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.Css) && page.ContentType == "text/css") || (settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.JavaScript) && page.ContentType is "text/javascript" or "application/javascript")))
+                                            // Редирект
+                                            if (httpResponseMessage.Headers.Location != null)
                                             {
                                                 try
                                                 {
+                                                    // Location is resolved against the requesting URL,
+                                                    // so a relative target becomes absolute.
+                                                    if (Uri.TryCreate(new Uri(href), httpResponseMessage.Headers.Location, out Uri? locationUri))
+                                                    {
+                                                        WebScannerRedirectItemModel current = new()
+                                                        {
+                                                            Path = href,
+                                                            Location = locationUri.GetCustomAbsolutePath(),
+                                                            StatusCode = page.StatusCode
+                                                        };
+
+                                                        // The redirect chain is followed until a hop has no
+                                                        // Location or its path was already recorded. TryAdd
+                                                        // failing on a repeated path is what stops loops
+                                                        // such as A→B→A.
+                                                        while (redirectDictionary.TryAdd(current.Path, current) && current.Location != null)
+                                                        {
+                                                            string current2Href = current.Location;
+                                                            current = new WebScannerRedirectItemModel { Path = current2Href };
+
+                                                            taskStopwatch.Restart();
+                                                            using HttpResponseMessage? resp = await client.GetByAttemptAsync(current.Path, settingAttempts, cancellationToken);
+
+                                                            // При любой ошибке устанавливаем код 600
+                                                            taskStopwatch.Stop();
+                                                            current.StatusCode = resp == null ? 600 : (int)resp.StatusCode;
+                                                            current.ResponseTime = taskStopwatch.ElapsedMilliseconds;
+
+                                                            if (resp != null && resp.Headers.Location != null && Uri.TryCreate(new Uri(current.Path), resp.Headers.Location, out Uri? locationValueCurrent))
+                                                            {
+                                                                current.Location = locationValueCurrent.GetCustomAbsolutePath();
+                                                            }
+
+                                                            // Конечная внутренняя страница цепочки редиректов - добавить ссылку на неё
+                                                            if (current.StatusCode is not (301 or 302 or 307 or 308) && current.Path.StartsWith(settings.Website.Url))
+                                                            {
+                                                                html = $"<a href='{current.Path}'></a>";
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                                catch (Exception)
+                                                {
+                                                    // ignore
+                                                }
+                                            }
+                                        }
+
+                                        // Получение контента страниц (необходим для HTML и XML) и их скачивания
+                                        if (page is { StatusCode: 200 or 301 or 302 or 307 or 308 })
+                                        {
+                                            try
+                                            {
+                                                // Only internal HTML with status below 300 is
+                                                // downloaded and parsed for links. External HTML is
+                                                // checked for its status only.
+                                                if (page is { ContentType: "text/html", IsInternal: true, StatusCode: < 300 })
+                                                {
+                                                    // Если тип страницы - html
+
                                                     // Получение содержимого
                                                     (string, long, long?) result = await projectTool.TryGetContent(httpResponseMessage, taskStopwatch);
                                                     html = result.Item1;
                                                     page.ContentLength = result.Item2;
                                                     page.DownloadTime = result.Item3;
                                                 }
-                                                catch (OperationCanceledException)
+                                                else if (page.ContentType is "text/xml" or "application/xml")
                                                 {
-                                                    // Истекло время ожидания
-                                                    page.StatusCode = 504;
-                                                    html = null;
-                                                    pageCountError.Increment();
-                                                }
-                                            }
-                                        }
-                                        catch (Exception)
-                                        {
-                                            // Истекло время ожидания
-                                            page.StatusCode = 504;
-                                            html = null;
-                                            pageCountError.Increment();
-                                        }
+                                                    // Если тип страницы - XML
 
-                                        // Количество файлов
-                                        if (page is { StatusCode: 200 }
-                                            && !(page.ContentType == "text/html" ||
-                                              page.ContentType == "application/xml" ||
-                                              page.ContentType == "text/xml"))
-                                        {
-                                            pageCountFile.Increment();
-                                        }
+                                                    // Получение содержимого
+                                                    (string, long, long?) result = await projectTool.TryGetContent(httpResponseMessage, taskStopwatch);
+                                                    string content = result.Item1;
+                                                    page.ContentLength = result.Item2;
+                                                    page.DownloadTime = result.Item3;
 
-                                        // Пытаемся считать размер файла, если ресурс является изображением.
-                                        if (page.ContentType?.StartsWith("image") == true)
-                                        {
-                                            (long, long?) result = await projectTool.TryGetContentLength(httpResponseMessage, taskStopwatch);
-                                            page.ContentLength = result.Item1;
-                                            page.DownloadTime = result.Item2;
-                                        }
+                                                    // Парсинг XML
 
-                                        // У редиректов размер и время загрузки не учитываются
-                                        if (page is { StatusCode: 301 or 302 or 307 or 308 })
-                                        {
-                                            page.ContentLength = null;
-                                            page.DownloadTime = null;
-                                        }
+                                                    htmlParser.LoadHtml(content);
 
-                                        // Если получен контент
-                                        if (!string.IsNullOrWhiteSpace(html))
-                                        {
-                                            page.Content = new WebScannerPageContentModel();
+                                                    var locElements = htmlParser.FindHtmlElements("loc", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyContent));
 
-                                            // SEO данные, заполняется ниже
-                                            string? head = null;
-                                            List<HtmlElement>? metaTags = null;
-
-                                            // Сохранение чистого HTML
-                                            htmlParser.LoadHtml(html);
-
-                                            if (page != null && page.IsInternal && page.ContentType == "text/html")
-                                            {
-                                                htmlParser.CleanAndFixHtml();
-                                                // The raw HTML is stored decoded, with newlines
-                                                // turned into spaces and whitespace runs collapsed
-                                                // to one space. The head search below runs on this
-                                                // text.
-                                                page.Content.HtmlRaw = RegexManySpase().Replace(WebUtility.HtmlDecode(htmlParser.GetHtml()).Replace("\n", " "), " ").Trim();
-                                                // Script, style and similar element content is
-                                                // stripped after HtmlRaw is saved, so links are not
-                                                // taken from scripts or forms.
-                                                htmlParser.RemoveContentInHtmlElements(["script", "style", "svg", "pre", "form", "noscript", "video", "audio"]);
-
-                                                // Парсинг метатегов
-                                                HtmlElement? htmlHead = htmlParser.FindHtmlElement(page.Content.HtmlRaw, "head", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyContent));
-                                                if (htmlHead?.Content != null)
-                                                {
-                                                    head = htmlHead.Content;
-                                                    metaTags = htmlParser.FindHtmlElements(head, "meta", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyAttributes));
-                                                    if (metaTags != null)
+                                                    if (locElements != null && locElements.Count > 0)
                                                     {
-                                                        page.Content.MetaTags = metaTags.ToArray();
+                                                        // Определяем тип: индекс или обычный sitemap
+                                                        var sitemapIndex = htmlParser.FindHtmlElement("sitemapindex");
+                                                        page.ContentType = sitemapIndex != null ? "text/sitemapindex" : "text/sitemap";
 
-                                                        HtmlElement? metaRobotsHtmlElement = metaTags.FirstOrDefault(x => x.GetAttribute("name") == "robots");
-
-                                                        // Получаем содержимое мета-тегов
-                                                        HashSet<string>? metaRobotsValues = metaRobotsHtmlElement?.GetAttribute("content")?.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(x => x.ToLower()).ToHashSet();
-                                                        // The robots meta tag is matched only with a
-                                                        // lowercase name "robots". Its content values are
-                                                        // compared without regard to case.
-                                                        page.IsMetaTagProhibitsIndexing = metaRobotsValues is { } && (metaRobotsValues.Contains("noindex") || metaRobotsValues.Contains("none"));
-
-                                                        // Запрет возникает только для страниц, на которых тег встречается
-                                                        if (settingFollowMetaRobotsRules && page.IsMetaTagProhibitsIndexing)
+                                                        // Формируем ссылки
+                                                        var sb = new StringBuilder();
+                                                        foreach (var loc in locElements)
                                                         {
-                                                            page.Content = null;
-                                                            page.StatusCode = 0;
-                                                            page.DownloadTime = 0;
-
-                                                            func(page, pageCount.Value, pageCountExecuted.Value, pageCountInternal.Value, pageCountExternal.Value, pageCountRedirect.Value, pageCountFile.Value, pageCountError.Value);
-                                                            continue;
+                                                            // Every <loc> becomes a synthetic anchor, so sitemap
+                                                            // entries go through the same link pipeline as page
+                                                            // links.
+                                                            sb.AppendLine($"<a href='{loc.Content}'></a>");
                                                         }
-                                                    }
-                                                }
-                                            }
-                                            else if ((settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.Css) && page.ContentType == "text/css") || (settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.JavaScript) && page.ContentType is "text/javascript" or "application/javascript"))
-                                            {
-                                                page.Content.HtmlRaw = html;
-                                            }
 
-
-                                            List<WebScannerPageUrlModel>? linkList = null;
-                                            WebScannerPageCanonicalModel? canonical = null;
-
-                                            // Обработка страницы проекта
-                                            if (page != null && page.StatusCode == 200 && page.ContentType == "text/html")
-                                            {
-                                                projectTool.SetContentData(page, head, metaTags);
-                                            }
-
-                                            // Парсинг Canonical из ссылок
-                                            if (head != null && page is { StatusCode: 200, ContentType: "text/html" })
-                                            {
-                                                HtmlParserSearchOptions searchOption = new(HtmlParserWhatGet.GetOnlyAttributes);
-
-                                                HtmlElement[]? linkElements = htmlParser.FindHtmlElements(head, "link", searchOption)?.Where(x => x.GetAttribute("rel") == "canonical").ToArray();
-
-                                                if (linkElements != null && linkElements.Length > 0)
-                                                {
-                                                    // Если у страницы больше одного Canonical, то ошибка
-                                                    if (linkElements.Length > 1)
-                                                    {
-                                                        canonical = new()
-                                                        {
-                                                            Error = ProjectPageCanonicalErrorEnum.TooMuch
-                                                        };
-                                                        page.Content.Canonical = canonical;
-                                                    }
-                                                    else
-                                                    {
-                                                        string? linkElementValue = linkElements[0].GetAttribute("href");
-
-                                                        if (!string.IsNullOrWhiteSpace(linkElementValue))
-                                                        {
-                                                            canonical = new()
-                                                            {
-                                                                Url = linkElementValue,
-                                                            };
-
-                                                            // Если ссылка не абсолютная - ошибка
-                                                            if (!linkElementValue.StartsWith("http"))
-                                                            {
-                                                                canonical.Error = ProjectPageCanonicalErrorEnum.NotAbsolute;
-                                                            }
-                                                            // Если ссылка не содержит домен - ошибка
-                                                            else if (linkElementValue.IndexOf("://" + settings.Website.Domain, StringComparison.InvariantCultureIgnoreCase) == -1)
-                                                            {
-                                                                canonical.Error = ProjectPageCanonicalErrorEnum.AnotherResource;
-                                                            }
-                                                            // Если ссылка содержит параметры запроса - ошибка
-                                                            else if (linkElementValue.Contains('?'))
-                                                            {
-                                                                canonical.Error = ProjectPageCanonicalErrorEnum.ContainsRequestParameters;
-                                                            }
-                                                            // Если ссылка содержит хэш - ошибка
-                                                            else if (linkElementValue.Contains('#'))
-                                                            {
-                                                                canonical.Error = ProjectPageCanonicalErrorEnum.ContainsHash;
-                                                            }
-                                                            else
-                                                            {
-                                                                // Добавление ссылок в список ссылок
-                                                                htmlParser.Add($"<a href='{linkElementValue}'></a>");
-                                                            }
-
-                                                            page.Content.Canonical = canonical;
-                                                        }
+                                                        html = sb.ToString();
                                                     }
                                                 }
 
-                                                // Парсинг ссылок со страницы
-                                                linkList = projectTool.GetLinkListFromPage(page);
-
-                                                if (metaTags is { Count: > 0 })
-                                                {
-                                                    // Парсинг страниц Open Graph
-                                                    page.Content.OpenGraph = await projectTool.GetOpenGraphFromContent(openGraphUrlStorage, metaTags, client, hashTool);
-                                                }
-                                            }
-                                            else if (page.ContentType is not ("text/css" or "text/javascript" or "application/javascript"))
-                                            {
-                                                linkList = projectTool.GetLinkListFromPage(page);
-                                            }
-
-                                            // Если на странице есть ссылки
-                                            if (linkList is { Count: > 0 })
-                                            {
-                                                Dictionary<int, WebScannerStorageOriginalUrlModel> urlIdArray = [];
-                                                List<WebScannerPageUrlModel> w = [];
-                                                foreach (WebScannerPageUrlModel link in linkList)
-                                                {
-                                                    // The loop retries when another worker added the
-                                                    // same original between the lookup and TryAdd. The
-                                                    // next lookup then finds that entry, so every
-                                                    // original keeps a single id.
-                                                    while (true)
-                                                    {
-                                                        if (urlStorage.TryGetValue(link.HashOriginal, out WebScannerStorageOriginalUrlModel? originalUrlStorageItem))
-                                                        {
-                                                            urlIdArray.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
-                                                            break;
-                                                        }
-
-                                                        WebScannerStorageOriginalUrlModel original = new()
-                                                        {
-                                                            Id = Interlocked.Increment(ref globalUrlId),
-                                                            Original = link.Original,
-                                                            Normalized = link.Normalized,
-                                                            IsNoFollow = link.IsNoFollow
-                                                        };
-
-                                                        if (urlStorage.TryAdd(original.HashOriginal, original))
-                                                        {
-                                                            urlIdArray.TryAdd(original.Id, original);
-                                                            // Only originals that this worker created itself are
-                                                            // linked to pages below. A link first seen elsewhere
-                                                            // is tied to its page by the worker that created it.
-                                                            w.Add(link);
-                                                            break;
-                                                        }
-                                                    }
-                                                }
-                                                page.Content.OriginalUrlListInPage = urlIdArray;
-
-                                                // Запись ссылки в страницу
-                                                foreach (WebScannerPageUrlModel link in w)
-                                                {
-                                                    if (urlStorage.TryGetValue(link.HashOriginal, out WebScannerStorageOriginalUrlModel? originalUrlStorageItem))
-                                                    {
-                                                        // The lookup by normalised hash deduplicates pages.
-                                                        // Several originals of one page share a single
-                                                        // crawl.
-                                                        if (stackBag.TryGetValue(link.HashNormalized, out WebScannerPageModel? pageSearch))
-                                                        {
-                                                            // Добавление Id URL-адреса на страницу
-                                                            pageSearch.UrlOriginals.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
-
-                                                            // Ссылка на страницу
-                                                            link.Page = pageSearch;
-                                                            originalUrlStorageItem.Page = pageSearch;
-                                                        }
-                                                        else
-                                                        {
-                                                            // Two workers can both miss in stackBag for the same
-                                                            // path. Each then creates a page, and TryAdd keeps
-                                                            // only one in stackBag, while both are queued and
-                                                            // counted.
-                                                            WebScannerPageModel newPageModel = new()
-                                                            {
-                                                                Id = Interlocked.Increment(ref globalPageId),
-                                                                UrlNormalized = link.Normalized,
-                                                                IsInternal = link.IsInternal,
-                                                                // Если страница внутренняя - проверить хост на наличие запрещения обхода страницы в robots.txt
-                                                            };
-
-                                                            if (newPageModel.IsInternal)
-                                                            {
-                                                                newPageModel.RobotsRulesProhibitsIndexing = robotsTool?.WhoDisallow(link.Normalized);
-                                                            }
-
-                                                            // Добавление Id URL-адреса на страницу
-                                                            newPageModel.UrlOriginals.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
-
-                                                            // Ссылка на страницу
-                                                            link.Page = newPageModel;
-                                                            originalUrlStorageItem.Page = newPageModel;
-
-                                                            if (newPageModel.IsInternal)
-                                                            {
-                                                                pageCountInternal.Increment();
-                                                            }
-                                                            else
-                                                            {
-                                                                pageCountExternal.Increment();
-                                                            }
-
-                                                            pageCount.Increment();
-
-                                                            bufferBag.Add(newPageModel);
-                                                            stackBag.TryAdd(newPageModel.HashUrlNormalized, newPageModel);
-                                                        }
-                                                    }
-                                                }
-                                            }
-
-                                            // Канонизация ссылки
-                                            if (canonical != null)
-                                            {
-                                                if (!canonical.Error.HasValue)
+                                                // Получение контента страниц (необходим для css и js) и их скачивания
+                                                if (page.StatusCode == 200 && ((settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.Css) && page.ContentType == "text/css") || (settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.JavaScript) && page.ContentType is "text/javascript" or "application/javascript")))
                                                 {
                                                     try
                                                     {
-                                                        Uri canonicalUri = new(canonical.Url);
-                                                        // The canonical is hashed the way stackBag keys are.
-                                                        // A same-site URL on the site's scheme uses the path
-                                                        // and query, and any other URL uses the full
-                                                        // address. The page is found only if it was already
-                                                        // discovered.
-                                                        int hashCodeOriginal = hashTool.GetHashCode(canonicalUri.Host == settings.Website.Domain && canonicalUri.Scheme == settings.Website.Protocol
-                                                          ? canonicalUri.PathAndQuery
-                                                          : canonicalUri.GetCustomAbsolutePath());
-
-                                                        if (stackBag.TryGetValue(hashCodeOriginal, out WebScannerPageModel? webScannerPageModel))
-                                                        {
-                                                            canonical.Page = webScannerPageModel;
-                                                        }
+                                                        // Получение содержимого
+                                                        (string, long, long?) result = await projectTool.TryGetContent(httpResponseMessage, taskStopwatch);
+                                                        html = result.Item1;
+                                                        page.ContentLength = result.Item2;
+                                                        page.DownloadTime = result.Item3;
                                                     }
-                                                    catch (Exception)
+                                                    catch (OperationCanceledException)
                                                     {
-                                                        // Ошибка в Uri
+                                                        // Истекло время ожидания
+                                                        page.StatusCode = 504;
+                                                        html = null;
+                                                        pageCountError.Increment();
                                                     }
                                                 }
                                             }
+                                            catch (Exception)
+                                            {
+                                                // Истекло время ожидания
+                                                page.StatusCode = 504;
+                                                html = null;
+                                                pageCountError.Increment();
+                                            }
 
-                                            linkList = null;
-                                            canonical = null;
+                                            // Количество файлов
+                                            if (page is { StatusCode: 200 }
+                                                && !(page.ContentType == "text/html" ||
+                                                  page.ContentType == "application/xml" ||
+                                                  page.ContentType == "text/xml"))
+                                            {
+                                                pageCountFile.Increment();
+                                            }
 
+                                            // Пытаемся считать размер файла, если ресурс является изображением.
+                                            if (page.ContentType?.StartsWith("image") == true)
+                                            {
+                                                (long, long?) result = await projectTool.TryGetContentLength(httpResponseMessage, taskStopwatch);
+                                                page.ContentLength = result.Item1;
+                                                page.DownloadTime = result.Item2;
+                                            }
+
+                                            // У редиректов размер и время загрузки не учитываются
+                                            if (page is { StatusCode: 301 or 302 or 307 or 308 })
+                                            {
+                                                page.ContentLength = null;
+                                                page.DownloadTime = null;
+                                            }
+
+                                            // Если получен контент
+                                            if (!string.IsNullOrWhiteSpace(html))
+                                            {
+                                                page.Content = new WebScannerPageContentModel();
+
+                                                // SEO данные, заполняется ниже
+                                                string? head = null;
+                                                List<HtmlElement>? metaTags = null;
+
+                                                // Сохранение чистого HTML
+                                                htmlParser.LoadHtml(html);
+
+                                                if (page != null && page.IsInternal && page.ContentType == "text/html")
+                                                {
+                                                    htmlParser.CleanAndFixHtml();
+                                                    // The raw HTML is stored decoded, with newlines
+                                                    // turned into spaces and whitespace runs collapsed
+                                                    // to one space. The head search below runs on this
+                                                    // text.
+                                                    page.Content.HtmlRaw = RegexManySpase().Replace(WebUtility.HtmlDecode(htmlParser.GetHtml()).Replace("\n", " "), " ").Trim();
+                                                    // Script, style and similar element content is
+                                                    // stripped after HtmlRaw is saved, so links are not
+                                                    // taken from scripts or forms.
+                                                    htmlParser.RemoveContentInHtmlElements(["script", "style", "svg", "pre", "form", "noscript", "video", "audio"]);
+
+                                                    // Парсинг метатегов
+                                                    HtmlElement? htmlHead = htmlParser.FindHtmlElement(page.Content.HtmlRaw, "head", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyContent));
+                                                    if (htmlHead?.Content != null)
+                                                    {
+                                                        head = htmlHead.Content;
+                                                        metaTags = htmlParser.FindHtmlElements(head, "meta", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyAttributes));
+                                                        if (metaTags != null)
+                                                        {
+                                                            page.Content.MetaTags = metaTags.ToArray();
+
+                                                            HtmlElement? metaRobotsHtmlElement = metaTags.FirstOrDefault(x => x.GetAttribute("name") == "robots");
+
+                                                            // Получаем содержимое мета-тегов
+                                                            HashSet<string>? metaRobotsValues = metaRobotsHtmlElement?.GetAttribute("content")?.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(x => x.ToLower()).ToHashSet();
+                                                            // The robots meta tag is matched only with a
+                                                            // lowercase name "robots". Its content values are
+                                                            // compared without regard to case.
+                                                            page.IsMetaTagProhibitsIndexing = metaRobotsValues is { } && (metaRobotsValues.Contains("noindex") || metaRobotsValues.Contains("none"));
+
+                                                            // Запрет возникает только для страниц, на которых тег встречается
+                                                            if (settingFollowMetaRobotsRules && page.IsMetaTagProhibitsIndexing)
+                                                            {
+                                                                page.Content = null;
+                                                                page.StatusCode = 0;
+                                                                page.DownloadTime = 0;
+
+                                                                func(page, pageCount.Value, pageCountExecuted.Value, pageCountInternal.Value, pageCountExternal.Value, pageCountRedirect.Value, pageCountFile.Value, pageCountError.Value);
+                                                                continue;
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                                else if ((settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.Css) && page.ContentType == "text/css") || (settingsScannerAdditionallyCheckFiles.Contains(SettingScannerCheckFile.JavaScript) && page.ContentType is "text/javascript" or "application/javascript"))
+                                                {
+                                                    page.Content.HtmlRaw = html;
+                                                }
+
+
+                                                List<WebScannerPageUrlModel>? linkList = null;
+                                                WebScannerPageCanonicalModel? canonical = null;
+
+                                                // Обработка страницы проекта
+                                                if (page != null && page.StatusCode == 200 && page.ContentType == "text/html")
+                                                {
+                                                    projectTool.SetContentData(page, head, metaTags);
+                                                }
+
+                                                // Парсинг Canonical из ссылок
+                                                if (head != null && page is { StatusCode: 200, ContentType: "text/html" })
+                                                {
+                                                    HtmlParserSearchOptions searchOption = new(HtmlParserWhatGet.GetOnlyAttributes);
+
+                                                    HtmlElement[]? linkElements = htmlParser.FindHtmlElements(head, "link", searchOption)?.Where(x => x.GetAttribute("rel") == "canonical").ToArray();
+
+                                                    if (linkElements != null && linkElements.Length > 0)
+                                                    {
+                                                        // Если у страницы больше одного Canonical, то ошибка
+                                                        if (linkElements.Length > 1)
+                                                        {
+                                                            canonical = new()
+                                                            {
+                                                                Error = ProjectPageCanonicalErrorEnum.TooMuch
+                                                            };
+                                                            page.Content.Canonical = canonical;
+                                                        }
+                                                        else
+                                                        {
+                                                            string? linkElementValue = linkElements[0].GetAttribute("href");
+
+                                                            if (!string.IsNullOrWhiteSpace(linkElementValue))
+                                                            {
+                                                                canonical = new()
+                                                                {
+                                                                    Url = linkElementValue,
+                                                                };
+
+                                                                // Если ссылка не абсолютная - ошибка
+                                                                if (!linkElementValue.StartsWith("http"))
+                                                                {
+                                                                    canonical.Error = ProjectPageCanonicalErrorEnum.NotAbsolute;
+                                                                }
+                                                                // Если ссылка не содержит домен - ошибка
+                                                                else if (linkElementValue.IndexOf("://" + settings.Website.Domain, StringComparison.InvariantCultureIgnoreCase) == -1)
+                                                                {
+                                                                    canonical.Error = ProjectPageCanonicalErrorEnum.AnotherResource;
+                                                                }
+                                                                // Если ссылка содержит параметры запроса - ошибка
+                                                                else if (linkElementValue.Contains('?'))
+                                                                {
+                                                                    canonical.Error = ProjectPageCanonicalErrorEnum.ContainsRequestParameters;
+                                                                }
+                                                                // Если ссылка содержит хэш - ошибка
+                                                                else if (linkElementValue.Contains('#'))
+                                                                {
+                                                                    canonical.Error = ProjectPageCanonicalErrorEnum.ContainsHash;
+                                                                }
+                                                                else
+                                                                {
+                                                                    // Добавление ссылок в список ссылок
+                                                                    htmlParser.Add($"<a href='{linkElementValue}'></a>");
+                                                                }
+
+                                                                page.Content.Canonical = canonical;
+                                                            }
+                                                        }
+                                                    }
+
+                                                    // Парсинг ссылок со страницы
+                                                    linkList = projectTool.GetLinkListFromPage(page);
+
+                                                    if (metaTags is { Count: > 0 })
+                                                    {
+                                                        // Парсинг страниц Open Graph
+                                                        page.Content.OpenGraph = await projectTool.GetOpenGraphFromContent(openGraphUrlStorage, metaTags, client, hashTool);
+                                                    }
+                                                }
+                                                else if (page.ContentType is not ("text/css" or "text/javascript" or "application/javascript"))
+                                                {
+                                                    linkList = projectTool.GetLinkListFromPage(page);
+                                                }
+
+                                                // Если на странице есть ссылки
+                                                if (linkList is { Count: > 0 })
+                                                {
+                                                    Dictionary<int, WebScannerStorageOriginalUrlModel> urlIdArray = [];
+                                                    List<WebScannerPageUrlModel> w = [];
+                                                    foreach (WebScannerPageUrlModel link in linkList)
+                                                    {
+                                                        // The loop retries when another worker added the
+                                                        // same original between the lookup and TryAdd. The
+                                                        // next lookup then finds that entry, so every
+                                                        // original keeps a single id.
+                                                        while (true)
+                                                        {
+                                                            if (urlStorage.TryGetValue(link.HashOriginal, out WebScannerStorageOriginalUrlModel? originalUrlStorageItem))
+                                                            {
+                                                                urlIdArray.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
+                                                                break;
+                                                            }
+
+                                                            WebScannerStorageOriginalUrlModel original = new()
+                                                            {
+                                                                Id = Interlocked.Increment(ref globalUrlId),
+                                                                Original = link.Original,
+                                                                Normalized = link.Normalized,
+                                                                IsNoFollow = link.IsNoFollow
+                                                            };
+
+                                                            if (urlStorage.TryAdd(original.HashOriginal, original))
+                                                            {
+                                                                urlIdArray.TryAdd(original.Id, original);
+                                                                // Only originals that this worker created itself are
+                                                                // linked to pages below. A link first seen elsewhere
+                                                                // is tied to its page by the worker that created it.
+                                                                w.Add(link);
+                                                                break;
+                                                            }
+                                                        }
+                                                    }
+                                                    page.Content.OriginalUrlListInPage = urlIdArray;
+
+                                                    // Запись ссылки в страницу
+                                                    foreach (WebScannerPageUrlModel link in w)
+                                                    {
+                                                        if (urlStorage.TryGetValue(link.HashOriginal, out WebScannerStorageOriginalUrlModel? originalUrlStorageItem))
+                                                        {
+                                                            // The lookup by normalised hash deduplicates pages.
+                                                            // Several originals of one page share a single
+                                                            // crawl.
+                                                            if (stackBag.TryGetValue(link.HashNormalized, out WebScannerPageModel? pageSearch))
+                                                            {
+                                                                // Добавление Id URL-адреса на страницу
+                                                                pageSearch.UrlOriginals.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
+
+                                                                // Ссылка на страницу
+                                                                link.Page = pageSearch;
+                                                                originalUrlStorageItem.Page = pageSearch;
+                                                            }
+                                                            else
+                                                            {
+                                                                // Two workers can both miss in stackBag for the same
+                                                                // path. Each then creates a page, and TryAdd keeps
+                                                                // only one in stackBag, while both are queued and
+                                                                // counted.
+                                                                WebScannerPageModel newPageModel = new()
+                                                                {
+                                                                    Id = Interlocked.Increment(ref globalPageId),
+                                                                    UrlNormalized = link.Normalized,
+                                                                    IsInternal = link.IsInternal,
+                                                                    // Если страница внутренняя - проверить хост на наличие запрещения обхода страницы в robots.txt
+                                                                };
+
+                                                                if (newPageModel.IsInternal)
+                                                                {
+                                                                    newPageModel.RobotsRulesProhibitsIndexing = robotsTool?.WhoDisallow(link.Normalized);
+                                                                }
+
+                                                                // Добавление Id URL-адреса на страницу
+                                                                newPageModel.UrlOriginals.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
+
+                                                                // Ссылка на страницу
+                                                                link.Page = newPageModel;
+                                                                originalUrlStorageItem.Page = newPageModel;
+
+                                                                if (newPageModel.IsInternal)
+                                                                {
+                                                                    pageCountInternal.Increment();
+                                                                }
+                                                                else
+                                                                {
+                                                                    pageCountExternal.Increment();
+                                                                }
+
+                                                                pageCount.Increment();
+
+                                                                bufferBag.Add(newPageModel);
+                                                                stackBag.TryAdd(newPageModel.HashUrlNormalized, newPageModel);
+                                                            }
+                                                        }
+                                                    }
+                                                }
+
+                                                // Канонизация ссылки
+                                                if (canonical != null)
+                                                {
+                                                    if (!canonical.Error.HasValue)
+                                                    {
+                                                        try
+                                                        {
+                                                            Uri canonicalUri = new(canonical.Url);
+                                                            // The canonical is hashed the way stackBag keys are.
+                                                            // A same-site URL on the site's scheme uses the path
+                                                            // and query, and any other URL uses the full
+                                                            // address. The page is found only if it was already
+                                                            // discovered.
+                                                            int hashCodeOriginal = hashTool.GetHashCode(canonicalUri.Host == settings.Website.Domain && canonicalUri.Scheme == settings.Website.Protocol
+                                                              ? canonicalUri.PathAndQuery
+                                                              : canonicalUri.GetCustomAbsolutePath());
+
+                                                            if (stackBag.TryGetValue(hashCodeOriginal, out WebScannerPageModel? webScannerPageModel))
+                                                            {
+                                                                canonical.Page = webScannerPageModel;
+                                                            }
+                                                        }
+                                                        catch (Exception)
+                                                        {
+                                                            // Ошибка в Uri
+                                                        }
+                                                    }
+                                                }
+
+                                                linkList = null;
+                                                canonical = null;
+
+                                            }
+                                        }
+                                        else if (page.StatusCode >= 400)
+                                        {
+                                            pageCountError.Increment();
                                         }
                                     }
-                                    else
-                                    {
-                                        pageCountError.Increment();
-                                    }
+                                }
+                                catch (Exception)
+                                {
+                                    // A page that fails outside the inner handlers is still counted
+                                    // and reported below, and the worker goes on with the next one.
                                 }
 
                                 // Reached by every fetched page, whatever its status, except those

@@ -96,9 +96,10 @@ namespace WebCrawler.Services
                     }
                     catch (Exception e)
                     {
-                        // A failed insert is rolled back but not rethrown, so Init and Load below
-                        // still run and Load then throws because no project with this name exists.
+                        // A failed insert is rolled back and rethrown, so no project database is
+                        // made for a project that was not saved.
                         await tran.RollbackAsync();
+                        throw;
                     }
 
                     // Init must run before Load so the per-project database exists before Load
@@ -173,9 +174,8 @@ namespace WebCrawler.Services
 
                 // Reached only when /favicon.ico fails; the home page HTML is parsed to find
                 // declared icon links.
-                _htmlParser.LoadHtml(await (await client.GetAsync(Settings.Website.Url,
-                        HttpCompletionOption.ResponseHeadersRead))
-                    .Content.ReadAsStringAsync());
+                using var homePage = await client.GetAsync(Settings.Website.Url, HttpCompletionOption.ResponseHeadersRead);
+                _htmlParser.LoadHtml(await homePage.Content.ReadAsStringAsync());
                 HashSet<string>? src = _htmlParser
                     .FindHtmlElements("link", new HtmlParserSearchOptions(default(HtmlParserWhatGet)))?
                     .Where(x => x.Attributes is not null && x.Attributes.TryGetValue("rel", out var rel) &&
@@ -200,6 +200,10 @@ namespace WebCrawler.Services
                         else if (url.IndexOf("/", StringComparison.InvariantCulture) == 0)
                         {
                             url = Settings.Website.Url + url;
+                        }
+                        else if (!url.StartsWith("http", StringComparison.InvariantCulture))
+                        {
+                            url = Settings.Website.Url + "/" + url;
                         }
 
                         using var response =

@@ -536,7 +536,7 @@ public partial class ProjectTool
                     // The fragment is removed before URL-decoding, so an encoded "%23" is not
                     // treated as a fragment.
                     href = Regex.Replace(href, "#.*", String.Empty, RegexOptions.CultureInvariant);
-                    href = HttpUtility.UrlDecode(href, Encoding.UTF8).Trim();
+                    href = Uri.UnescapeDataString(href).Trim();
                     if (String.IsNullOrEmpty(href))
                     {
                         continue;
@@ -558,7 +558,7 @@ public partial class ProjectTool
                 if (htmlElement.Attributes?.TryGetValue("src", out href) == true && href != null && href.IndexOf("data:", StringComparison.InvariantCulture) != 0)
                 {
                     href = Regex.Replace(href, "#.*", String.Empty, RegexOptions.CultureInvariant);
-                    href = HttpUtility.UrlDecode(href, Encoding.UTF8).Trim();
+                    href = Uri.UnescapeDataString(href).Trim();
                     if (String.IsNullOrEmpty(href))
                     {
                         continue;
@@ -579,7 +579,7 @@ public partial class ProjectTool
                 if (htmlElement.Attributes?.TryGetValue("href", out href) == true && href != null)
                 {
                     href = Regex.Replace(href, "#.*", String.Empty, RegexOptions.CultureInvariant);
-                    href = HttpUtility.UrlDecode(href, Encoding.UTF8).Trim();
+                    href = Uri.UnescapeDataString(href).Trim();
                     if (String.IsNullOrEmpty(href))
                     {
                         continue;
@@ -600,7 +600,7 @@ public partial class ProjectTool
                 if (htmlElement.Attributes?.TryGetValue("src", out href) == true && href != null)
                 {
                     href = Regex.Replace(href, "#.*", String.Empty, RegexOptions.CultureInvariant);
-                    href = HttpUtility.UrlDecode(href, Encoding.UTF8).Trim();
+                    href = Uri.UnescapeDataString(href).Trim();
                     if (String.IsNullOrEmpty(href))
                     {
                         continue;
@@ -631,9 +631,9 @@ public partial class ProjectTool
                 string[] resultSplit = modelLink.Original.Split("://");
                 if (resultSplit.Length == 2)
                 {
-                    // This is a prefix test, so a host like "example.com.evil" also counts as the
-                    // site domain when Domain is "example.com".
-                    if (!resultSplit[1].StartsWith(_setting.Website.Domain))
+                    // The whole host is compared, so a host like "example.com.evil" does not count as
+                    // the site domain when Domain is "example.com".
+                    if (resultSplit[1].Split('/', '?')[0] != _setting.Website.Domain)
                     {
                         modelLink.Normalized = modelLink.Original;
                         modelLink.IsInternal = false;
@@ -652,7 +652,7 @@ public partial class ProjectTool
                         continue;
                     }
 
-                    modelLink.Normalized = resultSplit[1].Replace(_setting.Website.Domain, string.Empty).Trim();
+                    modelLink.Normalized = resultSplit[1][_setting.Website.Domain.Length..].Trim();
                     if (string.IsNullOrEmpty(modelLink.Normalized))
                     {
                         modelLink.Normalized = "/";
@@ -662,7 +662,7 @@ public partial class ProjectTool
             else if (modelLink.Original.StartsWith("//", StringComparison.InvariantCultureIgnoreCase))
             {
                 string replaceDoubleSlash = modelLink.Original.TrimStart('/');
-                if (!replaceDoubleSlash.StartsWith(_setting.Website.Domain))
+                if (replaceDoubleSlash.Split('/', '?')[0] != _setting.Website.Domain)
                 {
                     modelLink.Normalized = _setting.Website.Protocol + ":" + modelLink.Original;
 
@@ -670,7 +670,7 @@ public partial class ProjectTool
                     continue;
                 }
 
-                modelLink.Normalized = replaceDoubleSlash.Replace(_setting.Website.Domain, string.Empty).Trim();
+                modelLink.Normalized = replaceDoubleSlash[_setting.Website.Domain.Length..].Trim();
                 if (string.IsNullOrEmpty(modelLink.Normalized))
                 {
                     modelLink.Normalized = "/";
@@ -678,9 +678,9 @@ public partial class ProjectTool
             }
             else
             {
-                // Any remaining colon is taken to mean another scheme such as mailto: or tel:, so
-                // the link is skipped.
-                if (modelLink.Normalized.Contains(':'))
+                // A leading scheme such as mailto: or tel: means another protocol, so the link is
+                // skipped.
+                if (RegexIsInteractiveUrl().IsMatch(modelLink.Normalized))
                 {
                     // протокол отличный от http или https;
                     continue;
@@ -730,11 +730,11 @@ public partial class ProjectTool
                             index = index + 3;
                         }
 
-                        modelLink.Normalized = modelLink.Normalized.Trim('/');
+                        modelLink.Normalized = (modelLink.Normalized.StartsWith('/') ? modelLink.Normalized : currentUrl + modelLink.Normalized).Trim('/');
 
-                        // With no base, dot segments are resolved against the link itself only,
-                        // not the page folder. Example: "a/../b/./c" becomes "/b/c", and extra
-                        // ".." at the top are ignored.
+                        // With no base, a link not starting with '/' is resolved against the page
+                        // folder. Example: "../b/./c" on "/a/x/p" becomes "/a/b/c", and extra ".."
+                        // at the top are ignored.
                         Stack<string> stack = new Stack<string>();
                         foreach (var part in modelLink.Normalized.Split('/'))
                         {
@@ -1138,8 +1138,7 @@ public partial class ProjectTool
 
     /// <summary>
     /// Asks for bytes 0-1024 and reads the full size from Content-Range. If the server ignores
-    /// Range and sends no Content-Range, or the request fails, the result is -1. The response
-    /// itself is not disposed here.
+    /// Range and sends no Content-Range, or the request fails, the result is -1.
     /// </summary>
     public async Task<long> EstimateSizeAsync(HttpClient httpClient, string url)
     {
@@ -1150,7 +1149,7 @@ public partial class ProjectTool
             request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue(0, 1024);
 
             // Отправляем запрос
-            var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
 
             // Проверяем заголовок Content-Range (если поддерживается)
             if (response.Content.Headers.ContentRange != null)

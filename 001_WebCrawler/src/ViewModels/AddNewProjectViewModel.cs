@@ -69,9 +69,9 @@ public class AddNewProjectViewModel : ObservableObject
                 ? $"{uri.Scheme}://{uri.Host}"
                 : $"{uri.Scheme}://{uri.Host}:{uri.Port}";
             
-            // With a site already configured, an address beginning with that site's URL just clears
-            // the field and closes the dialog; any other address is added or opened.
-            if (string.IsNullOrEmpty(_settingService.Settings.Website.Url) || !siteAddress.StartsWith(_settingService.Settings.Website.Url))
+            // With a site already configured, that site's own address just clears the field and
+            // closes the dialog; any other address is added or opened.
+            if (string.IsNullOrEmpty(_settingService.Settings.Website.Url) || siteAddress != _settingService.Settings.Website.Url)
             {
                 var isExist = await _settingService.AddOrOpenIsExist(siteAddress);
                 this.SiteUrl = string.Empty;

@@ -103,7 +103,7 @@ namespace WebCrawler.ViewModels
                     // goes before '?', e.g. "/a/b/?x=1".
                     if (x.Url.Contains('?'))
                     {
-                        var urlSplit = x.Url.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                        var urlSplit = x.Url.Split('?', StringSplitOptions.TrimEntries);
                         var urlSegments = urlSplit[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                         x.Path = "/" + string.Join("/", urlSegments);
                         x.Query = "?" + urlSplit[1];
@@ -394,28 +394,33 @@ namespace WebCrawler.ViewModels
 
                 var selectedRobotsUserAgents = RobotsUserAgents?.Where(x => x.IsChecked).Select(x => x.Content.ToString() ?? string.Empty).ToImmutableHashSet();
 
-                foreach (var page in Pages)
+                // Passes run one at a time, so an overlapping pass cannot deselect and count the
+                // same page twice.
+                lock (Pages)
                 {
-                    // A page is excluded if any enabled rule matches: meta noindex, X-Robots-Tag
-                    // noindex, a robots.txt rule for one of the checked user agents, or an enabled
-                    // template found as a substring of the URL.
-                    if (IsMetaTagProhibitsIndexing && page.IsMetaTagProhibitsIndexing
-                        || IsXRobotsTagProhibitsIndexing && page.IsXRobotsTagProhibitsIndexing
-                        || (IsRobotsNoIndex && selectedRobotsUserAgents != null && page.RobotsRulesProhibitsIndexing?.Any(selectedRobotsUserAgents.Contains) == true)
-                        || (excludes.Length > 0 && excludes.Any(a => page.Url.Contains(a))))
+                    foreach (var page in Pages)
                     {
-                        page.IsExcluded = true;
-                        // Only pages that were selected lower the counter, so the count stays
-                        // equal to the number of active pages.
-                        if (page.IsActive)
+                        // A page is excluded if any enabled rule matches: meta noindex, X-Robots-Tag
+                        // noindex, a robots.txt rule for one of the checked user agents, or an enabled
+                        // template found as a substring of the URL.
+                        if (IsMetaTagProhibitsIndexing && page.IsMetaTagProhibitsIndexing
+                            || IsXRobotsTagProhibitsIndexing && page.IsXRobotsTagProhibitsIndexing
+                            || (IsRobotsNoIndex && selectedRobotsUserAgents != null && page.RobotsRulesProhibitsIndexing?.Any(selectedRobotsUserAgents.Contains) == true)
+                            || (excludes.Length > 0 && excludes.Any(a => page.Url.Contains(a))))
                         {
-                            page.IsActive = false;
-                            CountPages--;
+                            page.IsExcluded = true;
+                            // Only pages that were selected lower the counter, so the count stays
+                            // equal to the number of active pages.
+                            if (page.IsActive)
+                            {
+                                page.IsActive = false;
+                                CountPages--;
+                            }
                         }
-                    }
-                    else
-                    {
-                        page.IsExcluded = false;
+                        else
+                        {
+                            page.IsExcluded = false;
+                        }
                     }
                 }
 
@@ -655,7 +660,7 @@ namespace WebCrawler.ViewModels
         {
             try
             {
-                var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
+                using var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 
                 if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
@@ -714,6 +719,11 @@ namespace WebCrawler.ViewModels
                         // At most 1000 active pages are written, in tree path order.
                         var pages = Pages.Where(x => x.IsActive).Take(1000).ToArray();
 
+                        if (pages.Length == 0)
+                        {
+                            throw new Exception("Не выбрано ни одной страницы");
+                        }
+
                         var files = Directory.GetFiles(FolderPath, "llms.txt");
 
                         if (files.Length != 0)
@@ -740,8 +750,7 @@ namespace WebCrawler.ViewModels
 
                         StringBuilder content = new();
                         // The heading and intro use the first selected page's title and
-                        // description; with no selected pages this index throws and the error is
-                        // shown in the message box.
+                        // description.
                         content.Append($"# {pages[0].Title}");
                         content.Append("\n> Файл сгенерирован инструментом: FriendlySpider: https://llms-generator.example/");
                         content.Append($"\n\n{pages[0].Description}");

@@ -787,8 +787,19 @@ namespace WebCrawler.ViewModels
             });
 
             // The project database is cleared before the crawl begins, so the stored results
-            // always reflect only the current run.
-            await _dataService.ClearDatabaseAsync(_settingService.Settings.Id);
+            // always reflect only the current run. If it cannot be cleared, the run ends here.
+            try
+            {
+                await _dataService.ClearDatabaseAsync(_settingService.Settings.Id);
+            }
+            catch (Exception ex)
+            {
+                CrawlerLog.Set(0, ex.Message, CrawlerLogType.Error);
+                ScanLog = CrawlerLog.GetLogList();
+                AppState.ScannerStopped();
+                OnPropertyChanged(nameof(IsRunning));
+                return;
+            }
 
             var webScanner = new WebScannerModel
             {

@@ -191,10 +191,9 @@ namespace WebCrawler.ViewModels
                         _ => $"{uri.Scheme}://{uri.Host}:{uri.Port}",
                     };
 
-                    // A site under the open project's address skips loading and only opens
-                    // indexing. Any other site is added, or opened if it exists, and then fully
-                    // reloaded.
-                    if (string.IsNullOrEmpty(_settingService.Settings.Website.Url) || !siteUrl.StartsWith(_settingService.Settings.Website.Url))
+                    // The open project's own address skips loading and only opens indexing. Any
+                    // other site is added, or opened if it exists, and then fully reloaded.
+                    if (string.IsNullOrEmpty(_settingService.Settings.Website.Url) || siteUrl != _settingService.Settings.Website.Url)
                     {
                         var isNewProject = await _settingService.AddOrOpenIsExist(siteUrl);
 

@@ -227,9 +227,10 @@ public class SearchWindowViewModel : ObservableObject
                 pattern = pattern.Split("||", StringSplitOptions.None).FirstOrDefault() ?? string.Empty;
             }
 
-            // The "#:~:text=" fragment asks the browser to scroll to and highlight the term.
+            // The "#:~:text=" fragment asks the browser to scroll to and highlight the term, which
+            // is percent-encoded together with the dash that the fragment syntax reserves.
             // UseShellExecute opens the address in the default browser.
-            Process.Start(new ProcessStartInfo(uri + "#:~:text=" + pattern) { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(uri + "#:~:text=" + Uri.EscapeDataString(pattern).Replace("-", "%2D")) { UseShellExecute = true });
         }
         catch (Exception)
         {

@@ -77,14 +77,14 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
                         ? $"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}"
                         : $"/{string.Join("/", x.UrlNormalized.Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}",
                     Query = x.UrlNormalized.Contains('?')
-                        ? $"?{x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[1]}"
+                        ? $"?{x.UrlNormalized.Split('?', StringSplitOptions.TrimEntries)[1]}"
                         : null,
                     Url = x.UrlNormalized.Contains('?')
                         ? AddSlashToEndAddress &&
                           !Path.HasExtension($"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}") &&
                           $"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}" != "/"
-                        ? $"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}/?{x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[1]}"
-                        : $"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}?{x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[1]}"
+                        ? $"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}/?{x.UrlNormalized.Split('?', StringSplitOptions.TrimEntries)[1]}"
+                        : $"/{string.Join("/", x.UrlNormalized.Split('?', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)[0].Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}?{x.UrlNormalized.Split('?', StringSplitOptions.TrimEntries)[1]}"
                         : AddSlashToEndAddress &&
                           !Path.HasExtension($"/{string.Join("/", x.UrlNormalized.Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}") &&
                           $"/{string.Join("/", x.UrlNormalized.Split("/", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))}" != "/"
@@ -333,6 +333,8 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
                     }
                 }
             });
+            // Exclude templates match the Url, so the filter runs again on the new values.
+            ExecuteFilter();
             // VirtualPages is a computed property, so the view sees the new Url values only after
             // this notification.
             OnPropertyChanged(nameof(VirtualPages));
@@ -382,9 +384,9 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
             // optional trailing slash, and are case-sensitive.
             var excludes = Excludes.Where(x => x.IsEnable).Select(s => s.Template).ToArray();
             var userAgents = RobotsUserAgents?.Where(x => x.IsChecked).Select(x => x.Content.ToString() ?? string.Empty).ToImmutableHashSet();
-            // CountPages is reset and counted up in a background task, so its value is only final
-            // once the notification below is raised.
-            CountPages = 0;
+            // The pass counts into a local and sets CountPages once, so overlapping passes do not
+            // add into one shared counter.
+            var countPages = 0;
             foreach (var page in Pages)
             {
                 if ((IsMetaTagProhibitsIndexing && page.IsMetaTagProhibitsIndexing) ||
@@ -397,8 +399,10 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
                 }
 
                 page.IsExcluded = false;
-                CountPages++;
+                countPages++;
             }
+
+            CountPages = countPages;
 
             OnPropertyChanged(nameof(CountPages));
             OnPropertyChanged(nameof(VirtualPages));
@@ -536,7 +540,7 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
     {
         try
         {
-            var dlg = new FolderBrowserDialog();
+            using var dlg = new FolderBrowserDialog();
             if (dlg.ShowDialog() != DialogResult.OK) return false;
             FolderPath = dlg.SelectedPath;
             return true;
