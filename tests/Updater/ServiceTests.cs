@@ -1,4 +1,6 @@
 using System.Net;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text.Json;
 using Updater.Models;
 using Updater.Services;
@@ -64,5 +66,25 @@ public class ServiceTests
         var notFound = new FakeHttpClientFactory(_ => new HttpResponseMessage(HttpStatusCode.NotFound));
         Assert.False(await new ToolService(notFound, Options).Download("https://files/a.dll", destination));
         Assert.False(File.Exists(destination));
+    }
+
+    [Fact]
+    public void ToolServiceGetVersionReadsTheFileVersionSo1_10IsNewerThan1_9()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".exe");
+        var assembly = new PersistedAssemblyBuilder(new AssemblyName("Installed"), typeof(object).Assembly);
+        assembly.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyFileVersionAttribute).GetConstructor(new[] { typeof(string) })!, new object[] { "1.9" }));
+        assembly.DefineDynamicModule("Installed");
+        try
+        {
+            assembly.Save(path);
+            var installed = new ToolService(new FakeHttpClientFactory(_ => null!), Options).GetVersion(path);
+            Assert.True(Version.Parse("1.10") > installed);
+            Assert.False(Version.Parse("1.9") > installed);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
     }
 }

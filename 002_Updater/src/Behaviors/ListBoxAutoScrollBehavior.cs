@@ -19,6 +19,9 @@ public class ListBoxAutoScrollBehavior : Behavior<ListBox>
     {
         base.OnDetaching();
         AssociatedObject.Loaded -= AssociatedObject_Loaded;
+
+        if (AssociatedObject.ItemsSource is INotifyCollectionChanged incc)
+            incc.CollectionChanged -= CollectionChanged;
     }
 
     private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
@@ -27,6 +30,7 @@ public class ListBoxAutoScrollBehavior : Behavior<ListBox>
 
         if (incc != null)
         {
+            incc.CollectionChanged -= CollectionChanged;
             incc.CollectionChanged += CollectionChanged;
         }
     }

@@ -6,7 +6,7 @@ namespace Updater.Helpers;
 
 public class ConcurrentObservableCollection<T> : ObservableCollection<T>
 {
-    public override event NotifyCollectionChangedEventHandler CollectionChanged;
+    public override event NotifyCollectionChangedEventHandler CollectionChanged { add => base.CollectionChanged += value; remove => base.CollectionChanged -= value; }
     
     private readonly object _syncRoot = new object();
    

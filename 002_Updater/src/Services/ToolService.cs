@@ -24,10 +24,10 @@ public class ToolService
         _jsonSerializerOptions = jsonSerializerOptions;
     }
 
-    public double GetVersion(){
+    public Version GetVersion(){
         try
         {
-            return Convert.ToDouble(Assembly.GetExecutingAssembly().GetName().Version?.ToString(2), CultureInfo.InvariantCulture);
+            return Version.Parse(Assembly.GetExecutingAssembly().GetName().Version?.ToString(2));
         }
         catch(Exception)
         {
@@ -35,14 +35,14 @@ public class ToolService
         }
     }
 
-    public double GetVersion(string path){
+    public Version GetVersion(string path){
         if(!File.Exists(path)){
           throw new Exception("Файл не найден - " + path);
         }
         
         try
         {
-            return Convert.ToDouble(FileVersionInfo.GetVersionInfo(path).FileVersion, CultureInfo.InvariantCulture);
+            return Version.Parse(FileVersionInfo.GetVersionInfo(path).FileVersion);
         }
         catch(Exception)
         {
@@ -115,13 +115,15 @@ public class ToolService
         return false;
     }
      
-     public void Cmd(string line){
-        new Process {
+     public Process Cmd(string line){
+        var process = new Process {
                 StartInfo = new ProcessStartInfo {
                     FileName = "cmd",
                     Arguments = "/c " + line,
                     WindowStyle = ProcessWindowStyle.Hidden
                 }
-            }.Start();
+            };
+        process.Start();
+        return process;
       }
 }

@@ -30,10 +30,10 @@ public class MainWindowViewModel : ObservableObject
     private readonly ApiService _apiService;
     private readonly ToolService _toolService;
 
-    private readonly double _currentVersion;
+    private readonly Version _currentVersion;
     private readonly string _currentFileName;
   
-    private readonly double _targetVersion;
+    private readonly Version _targetVersion;
     private readonly string _targetFileName;
 
     private readonly string _currentDirectory;
@@ -107,7 +107,7 @@ public class MainWindowViewModel : ObservableObject
             if(versions != null){
                 
                var version = versions.Items.First();
-               if(Convert.ToDouble(version.Version, CultureInfo.InvariantCulture) > _currentVersion){
+               if(Version.Parse(version.Version) > _currentVersion){
                  
                     AddLog(10, "Проверка наличия новой версии программы загрузки обновлений... Найдена новая версия " + version.Version, LogType.Info);
                     AddLog(11, string.Empty, LogType.Info);
@@ -204,7 +204,7 @@ public class MainWindowViewModel : ObservableObject
             if(versions != null){
                 
                var version = versions.Items.First();
-               if(Convert.ToDouble(version.Version, CultureInfo.InvariantCulture) > _targetVersion){
+               if(Version.Parse(version.Version) > _targetVersion){
                  
                     AddLog(110, "Проверка наличия новой версии FriendlySpider... Найдена новая версия " + version.Version, LogType.Info);
                     AddLog(111, string.Empty, LogType.Info);
@@ -262,7 +262,7 @@ public class MainWindowViewModel : ObservableObject
 
                       AddLog(140, "Обновление успешно загружено :))", LogType.Info);
 
-                      _toolService.Cmd($"xcopy \"{tempDirectory.FullName}\" \"{_currentDirectory}\" /y && rmdir /s /q \"{tempDirectory.FullName}\"");
+                      await _toolService.Cmd($"xcopy \"{tempDirectory.FullName}\" \"{_currentDirectory}\" /y && rmdir /s /q \"{tempDirectory.FullName}\"").WaitForExitAsync();
                     }
 
                     return;
