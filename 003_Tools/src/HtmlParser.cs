@@ -71,8 +71,7 @@ public class HtmlParser
 
     /// <summary>
     /// Returns null, not an empty list, when nothing matches. Any exception ends the scan and keeps
-    /// the elements found so far. The match is a prefix, so "&lt;b" also hits "&lt;br" and
-    /// "&lt;body".
+    /// the elements found so far. "&lt;b" does not hit "&lt;br" or "&lt;body".
     /// </summary>
     private List<HtmlElement> Search(string html, string tagName, HtmlParserSearchOptions? options = null)
     {
@@ -85,7 +84,7 @@ public class HtmlParser
         {
             try
             {
-                searchIndex = html.IndexOf(findStr, searchIndex, StringComparison.InvariantCultureIgnoreCase);
+                searchIndex = IndexOfOpenTag(html, findStr, searchIndex);
                 if (searchIndex <= -1)
                 {
                     break;
@@ -136,12 +135,12 @@ public class HtmlParser
                 if (options?.WhatGet is HtmlParserWhatGet.GetOnlyContent or HtmlParserWhatGet.GetAttributesAndContent)
                 {
                     int closeStartIndex = endOpenTagIndex;
-                    int tmpOpenIndex = 0, tmpCloseIndex = 0;
-                    // Skips nested tags of the same name: while another opening tag comes before
-                    // the next closing tag, the search moves past that closing tag.
+                    int tmpOpenIndex = endOpenTagIndex, tmpCloseIndex = 0;
+                    // Skips nested tags of the same name: each further opening tag that comes
+                    // before the next closing tag moves the search past one more closing tag.
                     while (true)
                     {
-                        tmpOpenIndex = html.IndexOf(findStr, closeStartIndex, StringComparison.InvariantCultureIgnoreCase);
+                        tmpOpenIndex = IndexOfOpenTag(html, findStr, tmpOpenIndex + 1);
                         tmpCloseIndex = html.IndexOf(closeTag, closeStartIndex, StringComparison.InvariantCultureIgnoreCase);
                         if (tmpOpenIndex == -1 || tmpOpenIndex > tmpCloseIndex)
                         {
@@ -196,13 +195,13 @@ public class HtmlParser
 
     public void RemoveHtmlElement(string name)
     {
-        // Lazy matching pairs each opening tag with the nearest closing tag, so for nested tags of
-        // the same name the outer tail is left behind.
-        _html = Regex.Replace(_html, $@"<{name}[\s\S]*?>[\s\S]*?<\/{name}>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        // Nested tags of the same name are counted by the balancing group n, so the outer element
+        // is removed whole; "<b" does not hit "<br".
+        _html = Regex.Replace(_html, $@"<{name}(?=[\s>/])[\s\S]*?>(?>(?<n><{name}(?=[\s>/]))|(?<-n><\/{name}>)|[\s\S])*?(?(n)(?!))<\/{name}>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
     }
     public string RemoveHtmlElement(string name, string html)
     {
-        return Regex.Replace(html, $@"<{name}[\s\S]*?>[\s\S]*?<\/{name}>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        return Regex.Replace(html, $@"<{name}(?=[\s>/])[\s\S]*?>(?>(?<n><{name}(?=[\s>/]))|(?<-n><\/{name}>)|[\s\S])*?(?(n)(?!))<\/{name}>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
     }
 
     public void ReplaceHtmlElements(string[] names, string? value = null) => _html = ReplaceHtmlElementsBase(_html, names, value);
@@ -223,16 +222,16 @@ public class HtmlParser
             {
                 try
                 {
-                    searchIndex = html.IndexOf(findStr, searchIndex, StringComparison.InvariantCultureIgnoreCase);
+                    searchIndex = IndexOfOpenTag(html, findStr, searchIndex);
                     if (searchIndex == -1)
                     {
                         break;
                     }
 
-                    int closeStartIndex = searchIndex + findStr.Length, tmpOpenIndex = 0, tmpCloseIndex = 0;
+                    int closeStartIndex = searchIndex + findStr.Length, tmpOpenIndex = searchIndex, tmpCloseIndex = 0;
                     while (true)
                     {
-                        tmpOpenIndex = html.IndexOf(findStr, closeStartIndex, StringComparison.InvariantCultureIgnoreCase);
+                        tmpOpenIndex = IndexOfOpenTag(html, findStr, tmpOpenIndex + findStr.Length);
                         tmpCloseIndex = html.IndexOf(closeTag, closeStartIndex, StringComparison.InvariantCultureIgnoreCase);
                         if (tmpOpenIndex == -1 || tmpOpenIndex > tmpCloseIndex)
                         {
@@ -277,7 +276,7 @@ public class HtmlParser
             {
                 try
                 {
-                    searchIndex = _html.IndexOf(findStr, searchIndex, StringComparison.InvariantCultureIgnoreCase);
+                    searchIndex = IndexOfOpenTag(_html, findStr, searchIndex);
                     if (searchIndex == -1)
                     {
                         break;
@@ -289,7 +288,7 @@ public class HtmlParser
 
                     var closeTagIndex = _html.IndexOf(closeTag, searchIndex, StringComparison.InvariantCultureIgnoreCase);
 
-                    var nextOpenTagIndex = _html.IndexOf(findStr, searchIndex, closeTagIndex - searchIndex, StringComparison.InvariantCultureIgnoreCase);
+                    var nextOpenTagIndex = IndexOfOpenTag(_html, findStr, searchIndex, closeTagIndex);
                     if (nextOpenTagIndex > -1)
                     {
                         do
@@ -299,7 +298,7 @@ public class HtmlParser
                             {
                                 break;
                             }
-                            nextOpenTagIndex = _html.IndexOf(findStr, nextOpenTagIndex + findStr.Length, closeTagIndex - nextOpenTagIndex + findStr.Length, StringComparison.InvariantCultureIgnoreCase);
+                            nextOpenTagIndex = IndexOfOpenTag(_html, findStr, nextOpenTagIndex + findStr.Length, closeTagIndex);
                         } while (nextOpenTagIndex != -1);
                     }
 
@@ -321,4 +320,21 @@ public class HtmlParser
     }
 
     private string TrimCloseElements(string html) => _regex.Replace(html, "</$1>");
+
+    /// <summary>
+    /// Index of the opening tag findStr ("&lt;name") from startIndex that is followed by whitespace,
+    /// '&gt;' or '/', so "&lt;b" skips "&lt;br" and "&lt;body"; -1 if none starts before endIndex.
+    /// </summary>
+    private static int IndexOfOpenTag(string html, string findStr, int startIndex, int endIndex = int.MaxValue)
+    {
+        while ((startIndex = html.IndexOf(findStr, startIndex, StringComparison.InvariantCultureIgnoreCase)) > -1 && startIndex < endIndex)
+        {
+            if (startIndex + findStr.Length < html.Length && (char.IsWhiteSpace(html[startIndex + findStr.Length]) || endOpenTagChars.Contains(html[startIndex + findStr.Length])))
+            {
+                return startIndex;
+            }
+            startIndex += findStr.Length;
+        }
+        return -1;
+    }
 }

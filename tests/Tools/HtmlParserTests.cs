@@ -28,6 +28,8 @@ public class HtmlParserTests
         Assert.Null(parser.FindHtmlElement("div", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyAttributes)).Content);
         Assert.Single(parser.FindHtmlElements("div", new HtmlParserSearchOptions(HtmlParserWhatGet.GetOnlyAttributes, 1)));
         Assert.Null(parser.FindHtmlElements("span"));
+        Assert.Equal("a<div>b<div>c</div></div>", parser.FindHtmlElement("<div>a<div>b<div>c</div></div></div>x", "div", new(HtmlParserWhatGet.GetOnlyContent)).Content);
+        Assert.Equal("x<br>y", Assert.Single(parser.FindHtmlElements("<body><b>x<br>y</b></body>", "b", new(HtmlParserWhatGet.GetOnlyContent))).Content);
     }
 
     [Fact]
@@ -39,6 +41,8 @@ public class HtmlParserTests
         Assert.Equal("abc", parser.GetHtml());
 
         Assert.Equal("1 X 2 X", parser.ReplaceHtmlElements("1 <b>x<b>y</b></ b > 2 <b>z</b>", new[] { "b" }, "X"));
+        Assert.Equal("X|<br>X", parser.ReplaceHtmlElements("<b>1<b>2<b>3</b></b></b>|<br><b>4<br></b>", new[] { "b" }, "X"));
+        Assert.Equal("<br>x!", parser.RemoveHtmlElement("b", "<br>x<b>y<b>z</b></b>!"));
 
         parser.LoadHtml("<ul><li>a</li><li>b</li></ul><br>");
         parser.ReplaceHtmlElements(new[] { "li", "br" });
@@ -52,6 +56,9 @@ public class HtmlParserTests
         parser.LoadHtml("<p class=\"a\">one<p>two</p></p>x<p>three</p><br>");
         parser.RemoveContentInHtmlElements(new[] { "p", "br" });
         Assert.Equal("<p class=\"a\"></p>x<p></p><br>", parser.GetHtml());
+        parser.LoadHtml("<br>x<b>1<br>2</b><div><div>z</div></div>");
+        parser.RemoveContentInHtmlElements(new[] { "b", "div" });
+        Assert.Equal("<br>x<b></b><div></div>", parser.GetHtml());
     }
 
     [Fact]
