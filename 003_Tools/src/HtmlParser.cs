@@ -193,14 +193,11 @@ public class HtmlParser
         return Regex.Matches(html, $"<{name}[\\s>/]{{1}}", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant).Count;
     }
 
-    public void RemoveHtmlElement(string name)
+    public void RemoveHtmlElement(string name) => _html = RemoveHtmlElement(name, _html);
+    public string RemoveHtmlElement(string name, string html)
     {
         // Nested tags of the same name are counted by the balancing group n, so the outer element
         // is removed whole; "<b" does not hit "<br".
-        _html = Regex.Replace(_html, $@"<{name}(?=[\s>/])[\s\S]*?>(?>(?<n><{name}(?=[\s>/]))|(?<-n><\/{name}>)|[\s\S])*?(?(n)(?!))<\/{name}>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-    }
-    public string RemoveHtmlElement(string name, string html)
-    {
         return Regex.Replace(html, $@"<{name}(?=[\s>/])[\s\S]*?>(?>(?<n><{name}(?=[\s>/]))|(?<-n><\/{name}>)|[\s\S])*?(?(n)(?!))<\/{name}>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
     }
 
