@@ -186,7 +186,7 @@ public class CrawlTests
         var parser = new global::Tools.HtmlParser();
         parser.LoadHtml("<a href=\"../b/./c\">c</a>");
         var setting = new SettingModel { Website = { Url = "http://localhost", Domain = "localhost", Protocol = "http" } };
-        var links = new WebCrawler.Tools.ProjectTool(parser, setting, new WebCrawler.Tools.HashTool()).GetLinkListFromPage2(new WebScannerPageModel { UrlNormalized = "/a/x/p" });
+        var links = new WebCrawler.Tools.ProjectTool(parser, setting, new WebCrawler.Tools.HashTool()).GetLinkListFromPageByString(new WebScannerPageModel { UrlNormalized = "/a/x/p" });
         Assert.Equal("/a/b/c", Assert.Single(links).Normalized);
     }
 }

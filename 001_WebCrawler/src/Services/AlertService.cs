@@ -151,13 +151,13 @@ public class AlertService
         // This sets the number of worker tasks per stage. With pages present, it must be at least
         // 1. Otherwise no worker drains the bag, the counter never reaches count, and the progress
         // loop below keeps polling.
-        var processorCount = _settingService.Settings.Scanner.TaskQuantity;
+        var taskQuantity = _settingService.Settings.Scanner.TaskQuantity;
         var checksDuplicatePages = _settingService.Settings.Scanner.ChecksDuplicatePages;
         var followCanonical = _settingService.Settings.Scanner.FollowCanonical;
 
         // The same array is refilled by all three stages. This works only because each stage
         // awaits its workers before the next stage writes into it.
-        var tasks = new Task[processorCount];
+        var tasks = new Task[taskQuantity];
 
         // pages находит все страницы с кодом 200 и видом "html/text"
         var pages = await Task.Run
@@ -184,7 +184,7 @@ public class AlertService
                    // the checks must not depend on page order.
                    ConcurrentBag<WebScannerPageModel> bagPages = new(pages);
 
-                   for (var i = 0; i < processorCount; i++)
+                   for (var i = 0; i < taskQuantity; i++)
                    {
                        tasks[i] = Task.Run
                       (() =>
@@ -255,7 +255,7 @@ public class AlertService
                {
                    ConcurrentBag<WebScannerPageModel> bagPages = new(pages);
 
-                   for (var i = 0; i < processorCount; i++)
+                   for (var i = 0; i < taskQuantity; i++)
                    {
                        tasks[i] = Task.Run
                       (() =>
@@ -333,7 +333,7 @@ public class AlertService
                {
                    ConcurrentBag<WebScannerPageModel> bagPages = new(pages);
 
-                   for (var i = 0; i < processorCount; i++)
+                   for (var i = 0; i < taskQuantity; i++)
                    {
                        tasks[i] = Task.Run
                       (() =>
@@ -391,38 +391,38 @@ public class AlertService
 
         // This builds three read indexes from the finished alerts. They are page id → its alerts,
         // code → ids that have it, and type → ids that have an alert of that type.
-        foreach (var sd in alerts)
+        foreach (var pageAlerts in alerts)
         {
             // TryAdd never fails here, because the keys come from a dictionary and are unique.
-            alertDictionary.TryAdd(sd.Key, sd.Value.Select(s => new AlertItemModel
+            alertDictionary.TryAdd(pageAlerts.Key, pageAlerts.Value.Select(s => new AlertItemModel
             {
                 Code = s.Key,
                 Count = s.Value,
                 Message = GetAlertMessageByKey(s.Key)
             }).ToArray());
 
-            foreach (var ss in sd.Value)
+            foreach (var codeCount in pageAlerts.Value)
             {
-                if (alertIdHashSetsByCodeDictionary.TryGetValue(ss.Key, out var hashSet))
+                if (alertIdHashSetsByCodeDictionary.TryGetValue(codeCount.Key, out var hashSet))
                 {
-                    hashSet.Add(sd.Key);
+                    hashSet.Add(pageAlerts.Key);
                 }
                 else
                 {
-                    alertIdHashSetsByCodeDictionary.TryAdd(ss.Key, [sd.Key]);
+                    alertIdHashSetsByCodeDictionary.TryAdd(codeCount.Key, [pageAlerts.Key]);
                 }
 
                 // An unknown code gets a default AlertMessageModel. The id is then filed under
                 // that model's default Type value.
-                var message = GetAlertMessageByKey(ss.Key);
+                var message = GetAlertMessageByKey(codeCount.Key);
 
                 if (alertIdHashSetsByTypeDictionary.TryGetValue(message.Type, out var hashSetType))
                 {
-                    hashSetType.Add(sd.Key);
+                    hashSetType.Add(pageAlerts.Key);
                 }
                 else
                 {
-                    alertIdHashSetsByTypeDictionary.TryAdd(message.Type, [sd.Key]);
+                    alertIdHashSetsByTypeDictionary.TryAdd(message.Type, [pageAlerts.Key]);
                 }
             }
         }
@@ -616,10 +616,10 @@ public class AlertService
 
         // Pages are found through the type index, so each node visits only pages that have at
         // least one alert of its type.
-        foreach (var context in contentAlertTreeViews)
+        foreach (var category in contentAlertTreeViews)
         {
             // Ищем айдишники которые есть в типе алерта
-            if (IdHashSetByTypeDictionary.TryGetValue(context.Type, out var hashSet))
+            if (IdHashSetByTypeDictionary.TryGetValue(category.Type, out var hashSet))
             {
                 foreach (var id in hashSet)
                 {
@@ -633,9 +633,9 @@ public class AlertService
 
                             // A page in the type set can also have alerts of other types, so each
                             // item is filtered again by its own message type.
-                            if (message.Type == context.Type)
+                            if (message.Type == category.Type)
                             {
-                                if (context.Dictionary.TryGetValue(item.Code, out var alert))
+                                if (category.Dictionary.TryGetValue(item.Code, out var alert))
                                 {
                                     // Counts for the same code add up across pages. For example,
                                     // code 1000 with 3 on one page and 2 on another gives 5.
@@ -643,7 +643,7 @@ public class AlertService
                                 }
                                 else
                                 {
-                                    context.Dictionary.TryAdd
+                                    category.Dictionary.TryAdd
                                    (
                                     item.Code,
                                     new AlertItemModel
@@ -656,7 +656,7 @@ public class AlertService
                                 }
 
                                 // The node total is the sum over all codes and pages of that type.
-                                context.Count += item.Count;
+                                category.Count += item.Count;
                             }
                         }
                     }

@@ -102,7 +102,7 @@ namespace WebCrawler.Services
                 {
                     // Only pages already found similar to this one are passed, so canonical
                     // excuses apply just to actual duplicates.
-                    if (!IsExistsCanonicalProblem(page, [.. pages.Where(x => page.PageComparisons.ContainsKey(x.Id))], content, out int[] idPageList))
+                    if (!IsDuplicationExcusedByCanonical(page, [.. pages.Where(x => page.PageComparisons.ContainsKey(x.Id))], content, out int[] idPageList))
                     {
                         AddAlert(page.Id, 1150);
                     }
@@ -136,18 +136,18 @@ namespace WebCrawler.Services
         /// CheckForErrorsCanonicalStage1 must already have run for these pages, or a broken
         /// canonical counts as valid.
         /// </summary>
-        private bool IsExistsCanonicalProblem(WebScannerPageModel item, WebScannerPageModel[] pages, WebScannerPageContentModel content, out int[] idPageList)
+        private bool IsDuplicationExcusedByCanonical(WebScannerPageModel page, WebScannerPageModel[] pages, WebScannerPageContentModel content, out int[] idPageList)
         {
             if (content.Canonical != null)
             {
-                if (content.Canonical.Page?.Id != item.Id)
+                if (content.Canonical.Page?.Id != page.Id)
                 {
                     // The page's own canonical points to another page and no canonical alert
                     // exists for it. All of its comparisons are then excused and returned for
                     // removal.
-                    if (!_alerts.TryGetValue(item.Id, out ConcurrentDictionary<int, int>? value) || !value.Keys.Any(x => x >= 1070 && x < 1080))
+                    if (!_alerts.TryGetValue(page.Id, out ConcurrentDictionary<int, int>? value) || !value.Keys.Any(x => x >= 1070 && x < 1080))
                     {
-                        idPageList = [.. item.PageComparisons.Keys];
+                        idPageList = [.. page.PageComparisons.Keys];
                         return true;
                     }
                 }
@@ -156,7 +156,7 @@ namespace WebCrawler.Services
             // A candidate stays in the list, meaning it still counts as a duplicate, if it has no
             // canonical, if its canonical is flagged in 1070–1079, or if its canonical points to
             // itself. Only pages whose canonical points elsewhere without problems drop out.
-            var list = pages.Where(x =>
+            var stillDuplicateIds = pages.Where(x =>
             {
                 if (x.Content?.Canonical != null)
                 {
@@ -172,11 +172,11 @@ namespace WebCrawler.Services
 
             // These are the candidates whose canonical resolves the duplication.
             // CheckContentIdentity removes them from PageComparisons.
-            idPageList = pages.Where(x => !list.Contains(x.Id)).Select(x => x.Id).ToArray();
+            idPageList = pages.Where(x => !stillDuplicateIds.Contains(x.Id)).Select(x => x.Id).ToArray();
 
             // Returns true only when every candidate is excused. An empty pages array also gives
             // true, so no duplicate alert is raised.
-            if (!list.Any())
+            if (!stillDuplicateIds.Any())
             {
                 return true;
             }
@@ -477,15 +477,15 @@ namespace WebCrawler.Services
                         // Recommended bounds are height 315–630 and width 600–1200. A null
                         // dimension matches no pattern, so unknown sizes are not flagged, and a
                         // missing secure URL gives no 10115.
-                        bool isError = item.Url.Height is < 315 or > 630 || item.Url.Width is < 600 or > 1200;
-                        bool isErrorS = item.SecureUrl?.Height is < 315 or > 630 || item.SecureUrl?.Width is < 600 or > 1200;
+                        bool isUrlSizeOutOfRange = item.Url.Height is < 315 or > 630 || item.Url.Width is < 600 or > 1200;
+                        bool isSecureUrlSizeOutOfRange = item.SecureUrl?.Height is < 315 or > 630 || item.SecureUrl?.Width is < 600 or > 1200;
 
-                        if (isError)
+                        if (isUrlSizeOutOfRange)
                         {
                             AddAlert(page.Id, 10105);
                         }
 
-                        if (isErrorS)
+                        if (isSecureUrlSizeOutOfRange)
                         {
                             AddAlert(page.Id, 10115);
                         }
@@ -603,7 +603,7 @@ namespace WebCrawler.Services
         /// Checks run in priority order, and most failures return early, so at most one of these
         /// structural codes is recorded. The exception is 1078, which can be added alongside one
         /// later code. All codes here fall in 1070–1079, the range read by
-        /// IsExistsCanonicalProblem.
+        /// IsDuplicationExcusedByCanonical.
         /// </summary>
         public void CheckForErrorsCanonicalStage1(WebScannerPageModel page, WebScannerPageContentModel content, UrlTool urlTool)
         {
@@ -745,21 +745,22 @@ namespace WebCrawler.Services
                             AddAlert(page.Id, 1013);
                         }
 
-                        // The matches leave out the page itself: IsExistsCanonicalProblem takes only
-                        // the other candidates, as in CheckContentIdentity. When canonicals are
-                        // followed, a duplicate is excused if IsExistsCanonicalProblem returns true.
-                        var pagesEX = pages.Where(x => x.Id != page.Id && x.Content?.TitleHash == content.TitleHash ).ToArray();
+                        // The matches leave out the page itself: IsDuplicationExcusedByCanonical
+                        // takes only the other candidates, as in CheckContentIdentity. When
+                        // canonicals are followed, a duplicate is excused if
+                        // IsDuplicationExcusedByCanonical returns true.
+                        var duplicatePages = pages.Where(x => x.Id != page.Id && x.Content?.TitleHash == content.TitleHash ).ToArray();
 
                         if (isFollowCanonical)
                         {
-                            if (pagesEX.Any(x => x.Id != page.Id) && !IsExistsCanonicalProblem(page, pagesEX, content, out _))
+                            if (duplicatePages.Any(x => x.Id != page.Id) && !IsDuplicationExcusedByCanonical(page, duplicatePages, content, out _))
                             {
                                 AddAlert(page.Id, 1014);
                             }
                         }
                         else
                         {
-                            if (pagesEX.Any(x => x.Id != page.Id))
+                            if (duplicatePages.Any(x => x.Id != page.Id))
                             {
                                 AddAlert(page.Id, 1014);
                             }
@@ -795,18 +796,18 @@ namespace WebCrawler.Services
                     AddAlert(page.Id, 1036);
                 }
 
-                var pagesEX = pages.Where(x => x.Id != page.Id && x.Content?.DescriptionHash == content.DescriptionHash ).ToArray();
+                var duplicatePages = pages.Where(x => x.Id != page.Id && x.Content?.DescriptionHash == content.DescriptionHash ).ToArray();
 
                 if (isFollowCanonical)
                 {
-                    if (pagesEX.Any(x => x.Id != page.Id) && !IsExistsCanonicalProblem(page, pagesEX, content, out _))
+                    if (duplicatePages.Any(x => x.Id != page.Id) && !IsDuplicationExcusedByCanonical(page, duplicatePages, content, out _))
                     {
                         AddAlert(page.Id, 1034);
                     }
                 }
                 else
                 {
-                    if (pagesEX.Any(x => x.Id != page.Id))
+                    if (duplicatePages.Any(x => x.Id != page.Id))
                     {
                         AddAlert(page.Id, 1034);
                     }
@@ -846,18 +847,18 @@ namespace WebCrawler.Services
                             AddAlert(page.Id, 1043);
                         }
 
-                        var pagesEX = pages.Where(x => x.Id != page.Id && x.Content?.H1Hash == content.H1Hash).ToArray();
+                        var duplicatePages = pages.Where(x => x.Id != page.Id && x.Content?.H1Hash == content.H1Hash).ToArray();
 
                         if (isFollowCanonical)
                         {
-                            if (pagesEX.Any(x => x.Id != page.Id) && !IsExistsCanonicalProblem(page, pagesEX, content, out _))
+                            if (duplicatePages.Any(x => x.Id != page.Id) && !IsDuplicationExcusedByCanonical(page, duplicatePages, content, out _))
                             {
                                 AddAlert(page.Id, 1044);
                             }
                         }
                         else
                         {
-                            if (pagesEX.Any(x => x.Id != page.Id))
+                            if (duplicatePages.Any(x => x.Id != page.Id))
                             {
                                 AddAlert(page.Id, 1044);
                             }
@@ -869,7 +870,7 @@ namespace WebCrawler.Services
                     // move one step up or down, from the previous level. For example, h1, h2, h4
                     // fails at h4 (4 is not 1, 2 or 3). Unknown names map to 10 and always fail.
                     // The first violation records 1056 and ends the method.
-                    int oldNumber = 2;
+                    int previousLevel = 2;
 
                     // Sorted by position so the check follows document order rather than
                     // collection order.
@@ -877,13 +878,13 @@ namespace WebCrawler.Services
 
                     for (int i = 0; i < list.Length; i++)
                     {
-                        int number = list[i].Name switch { "h1" => 1, "h2" => 2, "h3" => 3, "h4" => 4, "h5" => 5, "h6" => 6, _ => 10 };
+                        int level = list[i].Name switch { "h1" => 1, "h2" => 2, "h3" => 3, "h4" => 4, "h5" => 5, "h6" => 6, _ => 10 };
 
                         // A leading h1 is skipped without updating the counter. Any other first
                         // heading is flagged with 1055 when an h1 exists later in the list.
-                        if (!(i == 0 && number == 1))
+                        if (!(i == 0 && level == 1))
                         {
-                            if (i == 0 && number != 1)
+                            if (i == 0 && level != 1)
                             {
                                 if (list.Any(x => x.Name == "h1"))
                                 {
@@ -891,14 +892,14 @@ namespace WebCrawler.Services
                                 }
                             }
 
-                            if (number != 2 && number != oldNumber && number != oldNumber + 1 && number != oldNumber - 1)
+                            if (level != 2 && level != previousLevel && level != previousLevel + 1 && level != previousLevel - 1)
                             {
                                 AddAlert(page.Id, 1056);
                                 return;
                             }
                             else
                             {
-                                oldNumber = number;
+                                previousLevel = level;
                             }
                         }
                     }
@@ -1031,11 +1032,11 @@ namespace WebCrawler.Services
         /// </summary>
         public async Task CheckGlobalErrors(WebScannerModel webScanner)
         {
-            if (webScanner.Pages?.FirstOrDefault(x => x.UrlNormalized == "/") is WebScannerPageModel ScannerProjectPage)
+            if (webScanner.Pages?.FirstOrDefault(x => x.UrlNormalized == "/") is WebScannerPageModel rootPage)
             {
                 // Flagged only when the root page is blocked by all three means at once: robots
                 // rules, X-Robots-Tag and meta tag.
-                if (ScannerProjectPage.RobotsRulesProhibitsIndexing != null && ScannerProjectPage.IsXRobotsTagProhibitsIndexing && ScannerProjectPage.IsMetaTagProhibitsIndexing)
+                if (rootPage.RobotsRulesProhibitsIndexing != null && rootPage.IsXRobotsTagProhibitsIndexing && rootPage.IsMetaTagProhibitsIndexing)
                 {
                     AddAlert(0, 100004);
                 }
@@ -1071,8 +1072,8 @@ namespace WebCrawler.Services
 
                 // A URL with extra slashes is expected to redirect. Any other result, including no
                 // response, gives 100002.
-                int codeStatusHttp = await GetHttpStatusCode(_settingService.Settings.Website.Url + "///");
-                if (codeStatusHttp is 301 or 302 or 307 or 308 is false)
+                int multipleSlashesStatusCode = await GetHttpStatusCode(_settingService.Settings.Website.Url + "///");
+                if (multipleSlashesStatusCode is 301 or 302 or 307 or 308 is false)
                 {
                     AddAlert(0, 100002);
                 }

@@ -106,7 +106,7 @@ namespace WebCrawler.Services
         /// <returns>Список URL-адресов (вхождений URL-адресов)</returns>
         public PageInternalModel[] GetInternalUrlsByFilter(FilterPageInternalModel filter)
         {
-            List<PageInternalModel> resultListTags = [];
+            List<PageInternalModel> result = [];
 
             if (Project.UrlDictionary != null)
             {
@@ -125,7 +125,7 @@ namespace WebCrawler.Services
                             ProjectPageModel? page = Project.Pages?.FirstOrDefault(x => x.UrlOriginalIdArray.Any(a => a == id));
                             if (page != null)
                             {
-                                resultListTags.Add(new PageInternalModel
+                                result.Add(new PageInternalModel
                                 {
                                     Id = page.Id,
                                     UrlId = url.Id,
@@ -160,7 +160,7 @@ namespace WebCrawler.Services
                     // Lists every original URL id of every internal page, one row per id, minus
                     // the excluded ids. `All(a => a != w)` is a linear scan of the set for each
                     // id, and its result is the same as `!Contains(w)`.
-                    resultListTags = Project.Pages?.Where(x => x.IsInternal).SelectMany(p => p.UrlOriginalIdArray.Where(w => redirectUrlListInPage.All(a => a != w)).Select(u =>
+                    result = Project.Pages?.Where(x => x.IsInternal).SelectMany(p => p.UrlOriginalIdArray.Where(w => redirectUrlListInPage.All(a => a != w)).Select(u =>
                     {
                         // Throws if a page refers to a URL id missing from UrlDictionary. Pages
                         // and URLs must come from the same loaded project.
@@ -182,8 +182,8 @@ namespace WebCrawler.Services
                 }
             }
 
-            // resultListTags is never null at this point. An empty list gives an empty array.
-            return resultListTags?.ToArray() ?? [];
+            // result is never null at this point. An empty list gives an empty array.
+            return result?.ToArray() ?? [];
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace WebCrawler.Services
             HashSet<string>? siteMaps = _robotsService.GetSiteMaps();
             // Without sitemaps from robots, "/sitemap.xml" under the site URL is assumed. If it
             // does not exist, the page simply records its error status.
-            siteMaps ??= [.. new[] { settings.Website.Url + "/sitemap.xml" }];
+            siteMaps ??= [settings.Website.Url + "/sitemap.xml"];
             // A malformed sitemap URL makes the Uri constructor throw. That sitemap is then
             // skipped without stopping the scan.
             foreach (string? item in siteMaps)
@@ -368,10 +368,10 @@ namespace WebCrawler.Services
             }
 
             // Выход из программы,если все потоки выполнили исчерпали свои ресурсы
-            bool flag = false;
+            bool isScanFinished = false;
             // There is one idle flag per worker. The dispatcher ends the scan only when every
             // worker reports both bags empty.
-            bool[] flags = new bool[settings.Scanner.TaskQuantity];
+            bool[] workerIdleFlags = new bool[settings.Scanner.TaskQuantity];
 
             // Параллельная задача - для контроля парсинга
             Task.Run(() =>
@@ -459,9 +459,9 @@ namespace WebCrawler.Services
                         // value only delays the exit by another loop pass.
                         if (processingBag.IsEmpty && bufferBag.IsEmpty)
                         {
-                            if (flags.All(x => x))
+                            if (workerIdleFlags.All(x => x))
                             {
-                                flag = true;
+                                isScanFinished = true;
                                 break;
                             }
                         }
@@ -470,8 +470,8 @@ namespace WebCrawler.Services
                 }
                 catch (Exception) { /* ignore */ }
                 // Whether the loop ends by cancellation, by the idle test, or by an exception,
-                // flag is set so that the workers leave.
-                flag = true;
+                // isScanFinished is set so that the workers leave.
+                isScanFinished = true;
 
             });
 
@@ -480,7 +480,7 @@ namespace WebCrawler.Services
                 HashSet<SettingScannerCheckFile> settingsScannerAdditionallyCheckFiles = settings.Scanner.AdditionallyCheckFiles;
                 // Each worker owns its own parser, hash tool, project tool, robots tool and
                 // stopwatch, because these are not shared across tasks.
-                await Task.WhenAll(Enumerable.Range(0, settings.Scanner.TaskQuantity).Select(ii => Task.Run(async () =>
+                await Task.WhenAll(Enumerable.Range(0, settings.Scanner.TaskQuantity).Select(workerIndex => Task.Run(async () =>
                 {
                     try
                     {
@@ -495,10 +495,10 @@ namespace WebCrawler.Services
                         {
                             // A worker marks itself idle when both bags are empty. It clears the
                             // flag as soon as it takes a page.
-                            flags[ii] = processingBag.IsEmpty && bufferBag.IsEmpty;
+                            workerIdleFlags[workerIndex] = processingBag.IsEmpty && bufferBag.IsEmpty;
                             while (processingBag.TryTake(out WebScannerPageModel? page) && !cancellationToken.IsCancellationRequested)
                             {
-                                flags[ii] = false;
+                                workerIdleFlags[workerIndex] = false;
 
                                 try
                                 {
@@ -574,8 +574,8 @@ namespace WebCrawler.Services
                                                         // such as A→B→A.
                                                         while (redirectDictionary.TryAdd(current.Path, current) && current.Location != null)
                                                         {
-                                                            string current2Href = current.Location;
-                                                            current = new WebScannerRedirectItemModel { Path = current2Href };
+                                                            string nextPath = current.Location;
+                                                            current = new WebScannerRedirectItemModel { Path = nextPath };
 
                                                             taskStopwatch.Restart();
                                                             using HttpResponseMessage? resp = await client.GetByAttemptAsync(current.Path, settingAttempts, cancellationToken);
@@ -730,7 +730,7 @@ namespace WebCrawler.Services
                                                     // turned into spaces and whitespace runs collapsed
                                                     // to one space. The head search below runs on this
                                                     // text.
-                                                    page.Content.HtmlRaw = RegexManySpase().Replace(WebUtility.HtmlDecode(htmlParser.GetHtml()).Replace("\n", " "), " ").Trim();
+                                                    page.Content.HtmlRaw = RegexManySpaces().Replace(WebUtility.HtmlDecode(htmlParser.GetHtml()).Replace("\n", " "), " ").Trim();
                                                     // Script, style and similar element content is
                                                     // stripped after HtmlRaw is saved, so links are not
                                                     // taken from scripts or forms.
@@ -860,8 +860,8 @@ namespace WebCrawler.Services
                                                 // Если на странице есть ссылки
                                                 if (linkList is { Count: > 0 })
                                                 {
-                                                    Dictionary<int, WebScannerStorageOriginalUrlModel> urlIdArray = [];
-                                                    List<WebScannerPageUrlModel> w = [];
+                                                    Dictionary<int, WebScannerStorageOriginalUrlModel> originalUrlsInPage = [];
+                                                    List<WebScannerPageUrlModel> linksWithNewOriginal = [];
                                                     foreach (WebScannerPageUrlModel link in linkList)
                                                     {
                                                         // The loop retries when another worker added the
@@ -872,7 +872,7 @@ namespace WebCrawler.Services
                                                         {
                                                             if (urlStorage.TryGetValue(link.HashOriginal, out WebScannerStorageOriginalUrlModel? originalUrlStorageItem))
                                                             {
-                                                                urlIdArray.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
+                                                                originalUrlsInPage.TryAdd(originalUrlStorageItem.Id, originalUrlStorageItem);
                                                                 break;
                                                             }
 
@@ -886,19 +886,19 @@ namespace WebCrawler.Services
 
                                                             if (urlStorage.TryAdd(original.HashOriginal, original))
                                                             {
-                                                                urlIdArray.TryAdd(original.Id, original);
+                                                                originalUrlsInPage.TryAdd(original.Id, original);
                                                                 // Only originals that this worker created itself are
                                                                 // linked to pages below. A link first seen elsewhere
                                                                 // is tied to its page by the worker that created it.
-                                                                w.Add(link);
+                                                                linksWithNewOriginal.Add(link);
                                                                 break;
                                                             }
                                                         }
                                                     }
-                                                    page.Content.OriginalUrlListInPage = urlIdArray;
+                                                    page.Content.OriginalUrlListInPage = originalUrlsInPage;
 
                                                     // Запись ссылки в страницу
-                                                    foreach (WebScannerPageUrlModel link in w)
+                                                    foreach (WebScannerPageUrlModel link in linksWithNewOriginal)
                                                     {
                                                         if (urlStorage.TryGetValue(link.HashOriginal, out WebScannerStorageOriginalUrlModel? originalUrlStorageItem))
                                                         {
@@ -971,11 +971,11 @@ namespace WebCrawler.Services
                                                             // and query, and any other URL uses the full
                                                             // address. The page is found only if it was already
                                                             // discovered.
-                                                            int hashCodeOriginal = hashTool.GetHashCode(canonicalUri.Host == settings.Website.Domain && canonicalUri.Scheme == settings.Website.Protocol
+                                                            int canonicalHash = hashTool.GetHashCode(canonicalUri.Host == settings.Website.Domain && canonicalUri.Scheme == settings.Website.Protocol
                                                               ? canonicalUri.PathAndQuery
                                                               : canonicalUri.GetCustomAbsolutePath());
 
-                                                            if (stackBag.TryGetValue(hashCodeOriginal, out WebScannerPageModel? webScannerPageModel))
+                                                            if (stackBag.TryGetValue(canonicalHash, out WebScannerPageModel? webScannerPageModel))
                                                             {
                                                                 canonical.Page = webScannerPageModel;
                                                             }
@@ -1011,10 +1011,10 @@ namespace WebCrawler.Services
                                 func(page, pageCount.Value, pageCountExecuted.Value, pageCountInternal.Value, pageCountExternal.Value, pageCountRedirect.Value, pageCountFile.Value, pageCountError.Value);
                             }
 
-                            flags[ii] = processingBag.IsEmpty && bufferBag.IsEmpty;
-                            // Workers leave only after the dispatcher sets flag. Before that, an
-                            // idle worker keeps polling in a busy loop.
-                            if (flag)
+                            workerIdleFlags[workerIndex] = processingBag.IsEmpty && bufferBag.IsEmpty;
+                            // Workers leave only after the dispatcher sets isScanFinished. Before
+                            // that, an idle worker keeps polling in a busy loop.
+                            if (isScanFinished)
                             {
                                 break;
                             }
@@ -1191,6 +1191,6 @@ namespace WebCrawler.Services
         /// the stored HTML.
         /// </summary>
         [GeneratedRegex(@"\s{2,}", RegexOptions.CultureInvariant)]
-        private static partial Regex RegexManySpase();
+        private static partial Regex RegexManySpaces();
     }
 }

@@ -50,12 +50,8 @@ public partial class ProjectTool
         var buffer = new byte[8192];
         int bytesRead;
 
-        StringBuilder sb = new StringBuilder();
         while ((bytesRead = await stream.ReadAsync(buffer)) > 0)
         {
-            // This appends each chunk's byte count as text, and the builder is never read; only
-            // size is returned.
-            sb.Append(bytesRead);
             size += bytesRead;
         }
 
@@ -293,10 +289,10 @@ public partial class ProjectTool
 
             // Text keeps punctuation for display. The copy that gets measured and hashed has every
             // non-word character and underscore turned into spaces and is lower-cased.
-            pageContent.Text = RegexManySpase().Replace(htmlText, " ").Trim();
+            pageContent.Text = RegexManySpaces().Replace(htmlText, " ").Trim();
 
             htmlText = RegexSpecialCharacters().Replace(htmlText, " ");
-            htmlText = RegexManySpase().Replace(htmlText, " ").Trim().ToLower();
+            htmlText = RegexManySpaces().Replace(htmlText, " ").Trim().ToLower();
 
             pageContent.TextLength = htmlText.Length;
 
@@ -416,7 +412,7 @@ public partial class ProjectTool
     {
         content = RegexHTMLTags().Replace(content, " ");
         content = WebUtility.HtmlDecode(content);
-        content = RegexManySpase().Replace(content, " ").Trim();
+        content = RegexManySpaces().Replace(content, " ").Trim();
         return content;
     }
 
@@ -471,14 +467,14 @@ public partial class ProjectTool
     /// Matches two or more whitespace characters; a single tab or newline is left as it is.
     /// </summary>
     [GeneratedRegex(@"\s{2,}", RegexOptions.CultureInvariant)]
-    private static partial Regex RegexManySpase();
+    private static partial Regex RegexManySpaces();
 
     /// <summary>
     /// Resolves links by string handling against UrlNormalized and the site settings instead of
     /// Uri. Only &lt;a&gt; elements are gathered here, so the img, link and script branches never
     /// see an element.
     /// </summary>
-    public List<WebScannerPageUrlModel> GetLinkListFromPage2(WebScannerPageModel pageModel, List<HtmlElement>? metaElements = null)
+    public List<WebScannerPageUrlModel> GetLinkListFromPageByString(WebScannerPageModel pageModel, List<HtmlElement>? metaElements = null)
     {
         List<WebScannerPageUrlModel> links = new List<WebScannerPageUrlModel>();
 
@@ -694,25 +690,25 @@ public partial class ProjectTool
                     {
                         if (modelLink.Normalized != null)
                         {
-                            StringBuilder normalizedMithoutPointSlash = new StringBuilder(modelLink.Normalized);
+                            StringBuilder normalizedWithoutDotSlash = new StringBuilder(modelLink.Normalized);
 
                             int index;
-                            while ((index = normalizedMithoutPointSlash.ToString().IndexOf("../", StringComparison.Ordinal)) != -1)
+                            while ((index = normalizedWithoutDotSlash.ToString().IndexOf("../", StringComparison.Ordinal)) != -1)
                             {
-                                normalizedMithoutPointSlash.Remove(index, 3);
+                                normalizedWithoutDotSlash.Remove(index, 3);
                             }
 
-                            while ((index = normalizedMithoutPointSlash.ToString().IndexOf("./", StringComparison.Ordinal)) != -1)
+                            while ((index = normalizedWithoutDotSlash.ToString().IndexOf("./", StringComparison.Ordinal)) != -1)
                             {
-                                normalizedMithoutPointSlash.Remove(index, 2);
+                                normalizedWithoutDotSlash.Remove(index, 2);
                             }
 
-                            while (normalizedMithoutPointSlash.Length > 0 && normalizedMithoutPointSlash[0] == '/')
+                            while (normalizedWithoutDotSlash.Length > 0 && normalizedWithoutDotSlash[0] == '/')
                             {
-                                normalizedMithoutPointSlash.Remove(0, 1);
+                                normalizedWithoutDotSlash.Remove(0, 1);
                             }
 
-                            modelLink.Normalized = "/" + normalizedMithoutPointSlash;
+                            modelLink.Normalized = "/" + normalizedWithoutDotSlash;
                         }
                         else
                         {
@@ -756,8 +752,8 @@ public partial class ProjectTool
                             stack.Push(part);
                         }
 
-                        var context = "/" + string.Join("/", stack.Reverse());
-                        modelLink.Normalized = context != "//" ? context : "/";
+                        var resolvedPath = "/" + string.Join("/", stack.Reverse());
+                        modelLink.Normalized = resolvedPath != "//" ? resolvedPath : "/";
                     }
                 }
                 // относительная ссылка

@@ -56,7 +56,7 @@ public class RobotsTool(RobotsModel robots)
         Dictionary<string, string> dictResult = null;
         foreach (var item in Robots.UserAgents)
         {
-            RobotsUserAgentResultModel resultDefaultAllow = null;
+            RobotsUserAgentResultModel decidingDisallow = null;
             List<RobotsUserAgentResultModel> resultDisallow = [];
             var isAllow = true;
             foreach (var itemDisallow in item.Disallow)
@@ -99,7 +99,7 @@ public class RobotsTool(RobotsModel robots)
                                 // Remembers the first disallow heavier than this allow as the
                                 // reported rule, so the result depends on the order of
                                 // resultDisallow.
-                                resultDefaultAllow = resultModelDisallow;
+                                decidingDisallow = resultModelDisallow;
                                 break;
                             }
                         }
@@ -115,12 +115,12 @@ public class RobotsTool(RobotsModel robots)
 
             if (!isAllow) // Если сработал хотя-бы одни запрет
             {
-                // Если разрешение по умолчанию не назначено
-                resultDefaultAllow ??= resultDisallow.OrderByDescending(x => x.Weight).FirstOrDefault();
+                // Если решающий запрет не назначен
+                decidingDisallow ??= resultDisallow.OrderByDescending(x => x.Weight).FirstOrDefault();
 
                 dictResult ??= new Dictionary<string, string>();
                 // TryAdd keeps the first entry when two groups share a name.
-                dictResult.TryAdd(item.Name, resultDefaultAllow.Rule);
+                dictResult.TryAdd(item.Name, decidingDisallow.Rule);
             }
         }
 

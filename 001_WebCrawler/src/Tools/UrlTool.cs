@@ -52,7 +52,7 @@ public partial class UrlTool
         }
 
         // Проверка на длинные числа в конце (100500)
-        if (RegexNoLongNumericAtTheEnd().IsMatch(localPath))
+        if (RegexLongNumericAtTheEnd().IsMatch(localPath))
         {
             // Rejects paths whose last segment is all digits, with or without a trailing slash,
             // e.g. "/news/100500/".
@@ -76,7 +76,7 @@ public partial class UrlTool
     private static partial Regex RegexCorrectCharacters();
 
     [GeneratedRegex(@"/\d+/?$")]
-    private static partial Regex RegexNoLongNumericAtTheEnd();
+    private static partial Regex RegexLongNumericAtTheEnd();
 
     [GeneratedRegex(@"[a-zA-Z]")]
     private static partial Regex RegexWord();
