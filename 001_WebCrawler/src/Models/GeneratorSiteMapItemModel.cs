@@ -33,13 +33,13 @@ namespace WebCrawler.Models
     public bool IsXRobotsTagProhibitsIndexing { get; set; }
     public bool IsMetaTagProhibitsIndexing { get; set; }
 
-    private double _priority { get; set; }
+    private double _priority;
     public double Priority { get { return _priority; } set { _priority = value; OnPropertyChanged(nameof(Priority)); } }
 
     /// <summary>
     /// Every item starts as "daily" until changed.
     /// </summary>
-    private string _changeFreq { get; set; } = "daily";
+    private string _changeFreq = "daily";
     public string ChangeFreq { get { return _changeFreq; } set { _changeFreq = value; OnPropertyChanged(nameof(ChangeFreq)); } }
     #endregion
 

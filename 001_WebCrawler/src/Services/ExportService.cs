@@ -48,7 +48,7 @@ namespace WebCrawler.Services
         /// Returns true when the file can be opened for writing, and false on any exception. The
         /// open creates the file if it does not exist.
         /// </summary>
-        public bool IsFileLocked(string path)
+        public bool IsFileWritable(string path)
         {
             try
             {

@@ -65,7 +65,7 @@ namespace WebCrawler.Services
                         Key = _licenseService.LicenseKey,
                         ProjectName = _settingService.Settings.Website.Url,
                         Path = string.Join(" > ", path),
-                        Message = GetLastExceptionMessage(exception)?.Message ?? string.Empty,
+                        Message = GetInnermostException(exception)?.Message ?? string.Empty,
                     };
                     using (var client = _httpClientFactory.CreateClient("HttpClientSystem"))
                     {
@@ -82,7 +82,7 @@ namespace WebCrawler.Services
         /// <summary>
         /// Follows InnerException to the deepest exception. A null argument returns null.
         /// </summary>
-        private Exception GetLastExceptionMessage(Exception exception)
+        private Exception GetInnermostException(Exception exception)
         {
             if (exception == null)
             {

@@ -33,23 +33,23 @@ namespace WebCrawler.Services
         public async Task<string> GetRobotsFileFromSite()
         {
             SettingScannerModel scannerModel = _settingService.Settings.Scanner;
-            string userAgentName;
+            string userAgent;
 
             // Проверяем, существует ли пользователь агент в списке
-            if (scannerModel.UserAgentList.TryGetValue(scannerModel.UserAgent, out userAgentName) &&
-                !string.IsNullOrWhiteSpace(userAgentName))
+            if (scannerModel.UserAgentList.TryGetValue(scannerModel.UserAgent, out userAgent) &&
+                !string.IsNullOrWhiteSpace(userAgent))
             {
                 // Если пользователь агент найден и имя приемлемо, ничего не меняем.
             }
             else
             {
                 // В противном случае используем первый доступный пользователь агент.
-                userAgentName = scannerModel.UserAgentList.Values.First();
+                userAgent = scannerModel.UserAgentList.Values.First();
             }
 
             using var client = _httpClientFactory.CreateClient("HttpClient-2");
             client.Timeout = TimeSpan.FromMilliseconds(10000);
-            client.DefaultRequestHeaders.UserAgent.TryParseAdd(userAgentName);
+            client.DefaultRequestHeaders.UserAgent.TryParseAdd(userAgent);
             // Up to 3 attempts, each limited by the 10 second timeout set above.
             using var response = await client.GetByAttemptAsync(_settingService.Settings.Website.Url + "/robots.txt", 3);
             

@@ -24,7 +24,6 @@ using Tools;
 using Tools.Models;
 using System.Text.Json.Serialization;
 using Color = System.Drawing.Color;
-using Color1 = System.Windows.Media.Color;
 using Image = System.Drawing.Image;
 
 namespace WebCrawler.Services
@@ -51,7 +50,7 @@ namespace WebCrawler.Services
         /// Returns true only when a new project was created; opening an existing one falls through
         /// to false, as does any failure.
         /// </summary>
-        public async Task<bool> AddOrOpenIsExist(string url)
+        public async Task<bool> AddOrOpenIsNew(string url)
         {
             try
             {
@@ -105,7 +104,7 @@ namespace WebCrawler.Services
                     // Init must run before Load so the per-project database exists before Load
                     // reads or writes its settings.
                     await _DataService.Init(newProject.Id);
-                    await Load((string)Settings.Website.Url);
+                    await Load(Settings.Website.Url);
                     return true;
                 }
             }
@@ -187,12 +186,12 @@ namespace WebCrawler.Services
 
                 if (src is null)
                     return null;
-                foreach (var href1 in src)
+                foreach (var href in src)
                 {
-                    if (href1 is null) continue;
+                    if (href is null) continue;
                     try
                     {
-                        string? url = href1;
+                        string? url = href;
                         if (url.IndexOf("//", StringComparison.InvariantCulture) == 0)
                         {
                             url = Settings.Website.Protocol + ":" + url;
@@ -261,11 +260,11 @@ namespace WebCrawler.Services
                 await using var tran = await db.Database.BeginTransactionAsync();
                 try
                 {
-                    var x = await db.Settings.FirstOrDefaultAsync(x => x.Key == "Settings");
+                    var setting = await db.Settings.FirstOrDefaultAsync(x => x.Key == "Settings");
                     string json = JsonSerializer.Serialize(Settings, _jsonSerializerOptions);
-                    if (x is not null)
+                    if (setting is not null)
                     {
-                        x.Value = json;
+                        setting.Value = json;
                     }
                     else
                     {
@@ -308,7 +307,7 @@ namespace WebCrawler.Services
                             new SettingModel();
                         // Uri is rebuilt from the stored Url after deserialising, so it is always
                         // set from the saved string.
-                        Settings.Website.Uri = new Uri((string)Settings.Website.Url);
+                        Settings.Website.Uri = new Uri(Settings.Website.Url);
                     }
                     else
                     {

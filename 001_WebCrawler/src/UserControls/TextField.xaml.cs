@@ -44,14 +44,10 @@ public partial class TextField : UserControl
         set => SetValue(BorderThicknessProperty, value);
     }
     
-    /// <summary>
-    /// Stored under MySizeProperty but registered with the name "Size", which is the name XAML and
-    /// bindings use.
-    /// </summary>
     public SizeEnum Size
     {
-        get => (SizeEnum)GetValue(MySizeProperty);
-        set => SetValue(MySizeProperty, value);
+        get => (SizeEnum)GetValue(SizeProperty);
+        set => SetValue(SizeProperty, value);
     }
     
     public ICommand CommandExecute
@@ -76,7 +72,7 @@ public partial class TextField : UserControl
     private static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register(
         nameof(BorderThickness), typeof(int), typeof(TextField), new PropertyMetadata(0));
     
-    private static readonly DependencyProperty MySizeProperty = DependencyProperty.Register(
+    private static readonly DependencyProperty SizeProperty = DependencyProperty.Register(
         nameof(Size), typeof(SizeEnum), typeof(TextField), new PropertyMetadata(SizeEnum.Small));
     
     private static readonly DependencyProperty ExecuteProperty = DependencyProperty.Register(

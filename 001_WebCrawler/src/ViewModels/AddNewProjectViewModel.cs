@@ -73,12 +73,12 @@ public class AddNewProjectViewModel : ObservableObject
             // closes the dialog; any other address is added or opened.
             if (string.IsNullOrEmpty(_settingService.Settings.Website.Url) || siteAddress != _settingService.Settings.Website.Url)
             {
-                var isExist = await _settingService.AddOrOpenIsExist(siteAddress);
+                var isNewProject = await _settingService.AddOrOpenIsNew(siteAddress);
                 this.SiteUrl = string.Empty;
                 AppState.IsHasBeenAddedProject = true;
                 MaterialDesignThemes.Wpf.DialogHost.CloseDialogCommand.Execute(null, null);
-                // Feedback is sent only when AddOrOpenIsExist returns true.
-                if (isExist)
+                // Feedback is sent only when AddOrOpenIsNew returns true.
+                if (isNewProject)
                     this._feedbackService.SendAddNewProject();
             }
             else

@@ -149,7 +149,7 @@ namespace WebCrawler.ViewModels
                     }
                 }).Wait();
 
-                List<GeneratorLLMSSegmentsParentPairModel> notUrlBlockParents = [];
+                List<GeneratorLLMSSegmentsParentPairModel> parentPairs = [];
 
                 foreach (var page in pages)
                 {
@@ -173,18 +173,18 @@ namespace WebCrawler.ViewModels
                     // Cache of segment keys already resolved to a parent page, so siblings sharing
                     // a directory skip the upward search below; the lookup is a linear scan over
                     // this list.
-                    var findParent = notUrlBlockParents.FirstOrDefault(x => x.Segments.ArrayEqual(pathSegments));
+                    var cachedPair = parentPairs.FirstOrDefault(x => x.Segments.ArrayEqual(pathSegments));
 
-                    if (findParent != null)
+                    if (cachedPair != null)
                     {
-                        findParent.Parent.Children.Add(page);
+                        cachedPair.Parent.Children.Add(page);
                         // Level is the parent's hash array length, which counts the leading 17, so
                         // a child of "/a" (array [17, h(a)]) gets Level 2.
-                        page.Level = findParent.Parent.PathSegmentsHashCode.Length;
+                        page.Level = cachedPair.Parent.PathSegmentsHashCode.Length;
                         continue;
                     }
 
-                    var notUrlBlockParent = new GeneratorLLMSSegmentsParentPairModel()
+                    var parentPair = new GeneratorLLMSSegmentsParentPairModel()
                     {
                         Segments = pathSegments
                     };
@@ -207,8 +207,8 @@ namespace WebCrawler.ViewModels
                                 }
 
                                 item.Children.Add(page);
-                                notUrlBlockParent.Parent = item;
-                                notUrlBlockParents.Add(notUrlBlockParent);
+                                parentPair.Parent = item;
+                                parentPairs.Add(parentPair);
                                 isBreak = true;
                                 break;
                             }
@@ -605,8 +605,8 @@ namespace WebCrawler.ViewModels
                     {
                         if (obj is SettingSiteMapExcludeModel template)
                         {
-                            var find = Excludes.FirstOrDefault(x => x.Template == template.Template) ?? throw new Exception("Что-то пошло не так...");
-                            find.IsEnable = !find.IsEnable;
+                            var exclude = Excludes.FirstOrDefault(x => x.Template == template.Template) ?? throw new Exception("Что-то пошло не так...");
+                            exclude.IsEnable = !exclude.IsEnable;
 
                             _settingService.Settings.LLMS.Excludes = [.. Excludes];
                             _settingService.Save().Wait();

@@ -306,9 +306,9 @@ namespace WebCrawler.ViewModels
 
                 SettingRobotsLocalFile = await _robotsService.GetRobotsFileFromSite();
             }
-            catch (Exception bug)
+            catch (Exception ex)
             {
-                CustomMessageBox.Show(bug.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                CustomMessageBox.Show(ex.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         });
 
@@ -329,9 +329,9 @@ namespace WebCrawler.ViewModels
                     SettingRobotsLocalFile = string.Empty;
                 }
             }
-            catch (Exception bug)
+            catch (Exception ex)
             {
-                CustomMessageBox.Show(bug.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                CustomMessageBox.Show(ex.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         });
 
@@ -349,9 +349,9 @@ namespace WebCrawler.ViewModels
                     await _settingService.Save();
                 }
             }
-            catch (Exception bug)
+            catch (Exception ex)
             {
-                CustomMessageBox.Show(bug.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                CustomMessageBox.Show(ex.Message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         });
 
@@ -359,7 +359,7 @@ namespace WebCrawler.ViewModels
 
         #region Page Properties - ExternalDomain
 
-        private string _domain { get; set; }
+        private string _domain;
 
         public string Domain
         {
@@ -628,7 +628,7 @@ namespace WebCrawler.ViewModels
         /// Any scanner state above zero counts as running; the stopping state requested by
         /// StopCommand also counts, until the run reaches ScannerStopped.
         /// </summary>
-        public bool IsRunning => AppState.ScannerState > 0;
+        public bool IsRunning => AppState.ScannerState > ScannerStateStatus.Stopped;
 
         private DateTime StartTime { get; set; }
 
@@ -1023,7 +1023,7 @@ namespace WebCrawler.ViewModels
                     {
                         // Only pages with at least one comparison produce rows; each entry becomes
                         // one PageComparison row with its match percentage.
-                        var @do = webScanner.Pages?.Where(x => !x.PageComparisons.IsEmpty)
+                        var pageComparisons = webScanner.Pages?.Where(x => !x.PageComparisons.IsEmpty)
                             .SelectMany(sm => sm.PageComparisons.Select(s => new PageComparison
                             {
                                 PageId = sm.Id,
@@ -1031,9 +1031,9 @@ namespace WebCrawler.ViewModels
                                 MatchPercentage = s.Value
                             }));
 
-                        if (@do != null)
+                        if (pageComparisons != null)
                         {
-                            await db.PageComparisons.AddRangeAsync(@do);
+                            await db.PageComparisons.AddRangeAsync(pageComparisons);
                             await db.SaveChangesAsync();
                             await tran.CommitAsync();
                         }
@@ -1121,15 +1121,15 @@ namespace WebCrawler.ViewModels
                     
                     try
                     {
-                        var @as = webScanner.Pages?.SelectMany(sm => sm.UrlOriginals.Keys.Select(s => new UrlOriginal
+                        var urlOriginals = webScanner.Pages?.SelectMany(sm => sm.UrlOriginals.Keys.Select(s => new UrlOriginal
                         {
                             PageId = sm.Id,
                             UrlId = s
                         }));
 
-                        if (@as != null)
+                        if (urlOriginals != null)
                         {
-                            await db.UrlsOriginal.AddRangeAsync(@as);
+                            await db.UrlsOriginal.AddRangeAsync(urlOriginals);
                             await db.SaveChangesAsync();
                             await tran.CommitAsync();
                         }
@@ -1151,15 +1151,15 @@ namespace WebCrawler.ViewModels
 
                 try
                 {
-                    var @as = webScanner.Pages?.SelectMany(sm => sm.UrlOriginals.Keys.Select(s => new UrlOriginal
+                    var urlOriginals = webScanner.Pages?.SelectMany(sm => sm.UrlOriginals.Keys.Select(s => new UrlOriginal
                     {
                         PageId = sm.Id,
                         UrlId = s
                     }));
 
-                    if (@as != null)
+                    if (urlOriginals != null)
                     {
-                        await db.UrlsOriginal.AddRangeAsync(@as);
+                        await db.UrlsOriginal.AddRangeAsync(urlOriginals);
                         await db.SaveChangesAsync();
                         await tran.CommitAsync();
                     }
@@ -1188,7 +1188,7 @@ namespace WebCrawler.ViewModels
             OnPropertyChanged(nameof(IsRunning));
 
             // The closing lines are added only when no log entry with Id 990 exists.
-            if (CrawlerLog.GetLogList().All(x => x.Id != 990) == true)
+            if (CrawlerLog.GetLogList().All(x => x.Id != 990))
             {
                 CrawlerLog.Set(1000, "");
                 CrawlerLog.Set(1001, "Все готово!");

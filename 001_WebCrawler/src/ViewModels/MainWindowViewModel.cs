@@ -195,7 +195,7 @@ namespace WebCrawler.ViewModels
                     // other site is added, or opened if it exists, and then fully reloaded.
                     if (string.IsNullOrEmpty(_settingService.Settings.Website.Url) || siteUrl != _settingService.Settings.Website.Url)
                     {
-                        var isNewProject = await _settingService.AddOrOpenIsExist(siteUrl);
+                        var isNewProject = await _settingService.AddOrOpenIsNew(siteUrl);
 
                         await Load();
                         await ReloadData();
@@ -242,7 +242,7 @@ namespace WebCrawler.ViewModels
                         List<string[]> data = [.. new List<string[]>() { 
                                             new string[] { "", "Адрес страницы", "Статус", "Время отклика (ms)", "Время загрузки (ms)", "Что блокирует поисковую индексацию", "Критические ошибки", "Не критические ошибки", "Рекомендации", "<meta name='canonical'>", "<title>", "<meta name='description'>", "<h1>" }
                                         }, .. Pages.OrderBy(x => x.UrlNormalized)
-                                .Select((x, i) => new[] { (i + 1).ToString(), _settingService.Settings.Website.Url + x.UrlNormalized, x.StatusCode.ToString(), x.ResponseTime.ToString(), x.IsInternal ? (x.DownloadTime + string.Empty) ?? string.Empty : string.Empty, x.WhoProhibitsIndexing ?? string.Empty, x.AlertErrorCount.ToString(), x.AlertWarningCount.ToString(), x.AlertRecommendationCount.ToString(), x.ContentMetaCanonical ?? string.Empty, x.ContentTitle ?? string.Empty, x.ContentMetaDescription ?? string.Empty, x.ContentTagH1 ?? string.Empty })];
+                                .Select((x, i) => new[] { (i + 1).ToString(), _settingService.Settings.Website.Url + x.UrlNormalized, x.StatusCode.ToString(), x.ResponseTime.ToString(), x.IsInternal ? x.DownloadTime + string.Empty : string.Empty, x.WhoProhibitsIndexing ?? string.Empty, x.AlertErrorCount.ToString(), x.AlertWarningCount.ToString(), x.AlertRecommendationCount.ToString(), x.ContentMetaCanonical ?? string.Empty, x.ContentTitle ?? string.Empty, x.ContentMetaDescription ?? string.Empty, x.ContentTagH1 ?? string.Empty })];
 
                         _exportService.SaveCsv(data, "Список страниц сайта");
                     }
@@ -260,7 +260,7 @@ namespace WebCrawler.ViewModels
                         List<string[]> data = [.. new List<string[]>() { 
                                             new string[] { "", "Ссылка (оригинальная)", "Ссылка (нормализована)", "Статус", "Время отклика (ms)", "Время загрузки (ms)", "Атрибут <a rel='...'>", "Что блокирует поисковую индексацию" } 
                                         }, .. InternalPages.OrderBy(x => x.UrlNormalized)
-                                .Select((x, i) => new[] { (i + 1).ToString(), x.UrlOriginal, x.UrlNormalized, x.StatusCode.ToString(), x.ResponseTime.ToString(), (x.DownloadTime + string.Empty) ?? string.Empty, x.Rel ?? string.Empty, x.WhoProhibitsIndexing ?? string.Empty })];
+                                .Select((x, i) => new[] { (i + 1).ToString(), x.UrlOriginal, x.UrlNormalized, x.StatusCode.ToString(), x.ResponseTime.ToString(), x.DownloadTime + string.Empty, x.Rel ?? string.Empty, x.WhoProhibitsIndexing ?? string.Empty })];
 
                         _exportService.SaveCsv(data, "Список внутренних ссылок сайта");
                     }
@@ -316,7 +316,7 @@ namespace WebCrawler.ViewModels
                         List<string[]> data = [..new List<string[]>(){
                                             new string[] { "", "Адрес", "Тип файла", "Вес файла", "Последнее изменение", "Статус", "Время отклика (мс)", "Время загрузки (ms)", "Атрибут <a rel='...'>", "Что блокирует поисковую индексацию" }
                                         }, .. Files.OrderBy(x => x.StatusCode)
-                                .Select((x, i) => new[] { (i + 1).ToString(), x.UrlOriginal, x.ContentType ?? string.Empty, x.ContentLength.FileSizeFriendlyViewer(), $"{x.LastModified:yyyy.MM.dd HH:mm:ss}", x.StatusCode.ToString(), x.ResponseTime.ToString(), x.IsInternal ? (x.DownloadTime + string.Empty) ?? string.Empty : string.Empty, x.Rel ?? string.Empty, x.WhoProhibitsIndexing ?? string.Empty })];
+                                .Select((x, i) => new[] { (i + 1).ToString(), x.UrlOriginal, x.ContentType ?? string.Empty, x.ContentLength.FileSizeFriendlyViewer(), $"{x.LastModified:yyyy.MM.dd HH:mm:ss}", x.StatusCode.ToString(), x.ResponseTime.ToString(), x.IsInternal ? x.DownloadTime + string.Empty : string.Empty, x.Rel ?? string.Empty, x.WhoProhibitsIndexing ?? string.Empty })];
 
                         _exportService.SaveCsv(data, "Список Файлов сайта");
                     }
@@ -905,34 +905,34 @@ namespace WebCrawler.ViewModels
                 // derived models come first, and the PageBaseModel branch takes every other
                 // derived type. If ProjectPageModel derives from PageBaseModel, its branch is
                 // never reached.
-                if (x is PageInternalModel item)
+                if (x is PageInternalModel internalPage)
                 {
                     // Relative addresses are resolved against the project address.
-                    var uri = new Uri(_settingService.Settings.Website.Uri, item.UrlNormalized);
+                    var uri = new Uri(_settingService.Settings.Website.Uri, internalPage.UrlNormalized);
                     await OpenUrlInBrowser(uri);
                 }
-                else if (x is PageRedirectModel item2)
+                else if (x is PageRedirectModel redirectPage)
                 {
                     // A redirect opens its first hop, the address as it was linked, not its end
                     // point.
-                    await OpenUrlInBrowser(new Uri(item2.Pathway[0].Path));
+                    await OpenUrlInBrowser(new Uri(redirectPage.Pathway[0].Path));
                 }
-                else if (x is PageFileModel item3)
+                else if (x is PageFileModel filePage)
                 {
-                    var uri = new Uri(_settingService.Settings.Website.Uri, item3.UrlNormalized);
+                    var uri = new Uri(_settingService.Settings.Website.Uri, filePage.UrlNormalized);
                     await OpenUrlInBrowser(uri);
                 }
-                else if (x is PageBaseModel item4)
+                else if (x is PageBaseModel basePage)
                 {
-                    if (!string.IsNullOrEmpty(item4.UrlOriginal))
+                    if (!string.IsNullOrEmpty(basePage.UrlOriginal))
                     {
-                        var uri = new Uri(_settingService.Settings.Website.Uri, item4.UrlOriginal);
+                        var uri = new Uri(_settingService.Settings.Website.Uri, basePage.UrlOriginal);
                         await OpenUrlInBrowser(uri);
                     }
                 }
-                else if (x is ProjectPageModel item5)
+                else if (x is ProjectPageModel projectPage)
                 {
-                    var uri = new Uri(_settingService.Settings.Website.Uri, item5.UrlNormalized);
+                    var uri = new Uri(_settingService.Settings.Website.Uri, projectPage.UrlNormalized);
                     await OpenUrlInBrowser(uri);
                 }
                 else if (x is string url)
@@ -953,17 +953,17 @@ namespace WebCrawler.ViewModels
             {
                 // The redirect overload is chosen before the base one because its card also fills
                 // RedirectList.
-                if (x is PageRedirectModel x2)
+                if (x is PageRedirectModel redirectPage)
                 {
-                    PageInfoWorker(x2);
+                    PageInfoWorker(redirectPage);
                 }
-                else if (x is PageBaseModel x3)
+                else if (x is PageBaseModel basePage)
                 {
-                    PageInfoWorker(x3);
+                    PageInfoWorker(basePage);
                 }
-                else if (x is ProjectPageModel x4)
+                else if (x is ProjectPageModel projectPage)
                 {
-                    PageInfoWorker(x4);
+                    PageInfoWorker(projectPage);
                 }
             }
             catch (Exception ex)
@@ -993,11 +993,11 @@ namespace WebCrawler.ViewModels
 
                 // FirstOrDefault can give null when the id is missing, and the next line then
                 // throws into the catch.
-                var currentP = _projectService.Project.Pages?.FirstOrDefault(x => x.Id == page.Id);
+                var currentPage = _projectService.Project.Pages?.FirstOrDefault(x => x.Id == page.Id);
                 var urlListInPage = new List<string>();
-                if (currentP.ContentUrlIdHashSetInPage is { Count: > 0 }) {
+                if (currentPage.ContentUrlIdHashSetInPage is { Count: > 0 }) {
 
-                    foreach (var item in currentP.ContentUrlIdHashSetInPage)
+                    foreach (var item in currentPage.ContentUrlIdHashSetInPage)
                     {
                         if (_projectService.Project.UrlDictionary.TryGetValue(item, out var val))
                             urlListInPage.Add(val.Path);
@@ -1019,7 +1019,7 @@ namespace WebCrawler.ViewModels
 
         public void PageInfoWorker(ProjectPageModel page)
         {
-            var porojectUrl = _settingService.Settings.Website.Url;
+            var projectUrl = _settingService.Settings.Website.Url;
 
             try
             {
@@ -1028,7 +1028,7 @@ namespace WebCrawler.ViewModels
                 PageInfo.PresentInPages = _projectService.Project.Pages?.Where(x => x != null
                                                                             && x.IsInternal 
                                                                             && x.ContentUrlIdHashSetInPage != null
-                                                                            && page.UrlOriginalIdArray.Any(a => x.ContentUrlIdHashSetInPage.Contains(a))).Select(s => porojectUrl + s.UrlNormalized).ToList() ?? []; 
+                                                                            && page.UrlOriginalIdArray.Any(a => x.ContentUrlIdHashSetInPage.Contains(a))).Select(s => projectUrl + s.UrlNormalized).ToList() ?? []; 
 
                 var urlListInPage = new List<string>();
                 if (page.ContentUrlIdHashSetInPage is { Count: > 0 })
@@ -1050,7 +1050,7 @@ namespace WebCrawler.ViewModels
                     {
                         // Match percentage is shown with at most two decimals, e.g. 87.456 as
                         // "87.46".
-                        PageInfo.IdenticalPages = duplicates.Select(x => new KeyValuePair<string, string>(porojectUrl + _projectService.Project.Pages?.FirstOrDefault(f => f.Id == x.TargetPageId)?.UrlNormalized!, x.MatchPercentage.ToString("0.##"))).ToList();
+                        PageInfo.IdenticalPages = duplicates.Select(x => new KeyValuePair<string, string>(projectUrl + _projectService.Project.Pages?.FirstOrDefault(f => f.Id == x.TargetPageId)?.UrlNormalized!, x.MatchPercentage.ToString("0.##"))).ToList();
                     }
 
                     PageInfo.Errors = _alertService.GetAlertsByPageId(page.Id);
@@ -1202,7 +1202,7 @@ namespace WebCrawler.ViewModels
                     void ClosingEventHandler(object sender, DialogClosingEventArgs eventArgs)
                     {
                         // Прерываем закрытия при работающем сканере
-                        if (AppState.ScannerState > 0)
+                        if (AppState.ScannerState > ScannerStateStatus.Stopped)
                             eventArgs.Cancel();
                     }
 

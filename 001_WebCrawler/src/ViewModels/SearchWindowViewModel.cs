@@ -110,22 +110,22 @@ public class SearchWindowViewModel : ObservableObject
                     {
                         if (pattern.IndexOf("&&", StringComparison.InvariantCulture) > -1)
                         {
-                            var pat = pattern.Split("&&", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                            var terms = pattern.Split("&&", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                             // Input such as "&&" splits to nothing. Only the inner lambda returns,
                             // so the previous results stay and IsLoad is still reset afterwards.
-                            if (pat.Length == 0) return;
+                            if (terms.Length == 0) return;
                             // For "a && b" this gives "Text LIKE {0} AND Text LIKE {1}" with
                             // parameters "%a%" and "%b%". User text only reaches SQL as
                             // parameters. Column and table names come from nameof.
-                            filter = string.Join(" AND ", pat.Select((_, i) => $"{nameof(ContentSelective.Text)} LIKE {{{i}}}"));
-                            parameters = pat.Select(x => (object)$"%{x}%").ToArray();
+                            filter = string.Join(" AND ", terms.Select((_, i) => $"{nameof(ContentSelective.Text)} LIKE {{{i}}}"));
+                            parameters = terms.Select(x => (object)$"%{x}%").ToArray();
                         }
                         else if (pattern.IndexOf("||", StringComparison.InvariantCulture) > -1)
                         {
-                            var pat = pattern.Split("||", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-                            if (pat.Length == 0) return;
-                            filter = string.Join(" OR ", pat.Select((_, i) => $"{nameof(ContentSelective.Text)} LIKE {{{i}}}"));
-                            parameters = pat.Select(x => (object)$"%{x}%").ToArray();
+                            var terms = pattern.Split("||", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                            if (terms.Length == 0) return;
+                            filter = string.Join(" OR ", terms.Select((_, i) => $"{nameof(ContentSelective.Text)} LIKE {{{i}}}"));
+                            parameters = terms.Select(x => (object)$"%{x}%").ToArray();
                         }
                         else
                         {
@@ -144,17 +144,17 @@ public class SearchWindowViewModel : ObservableObject
                     {
                         if (pattern.IndexOf("&&", StringComparison.InvariantCulture) > -1)
                         {
-                            var pat = pattern.Split("&&", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-                            if (pat.Length == 0) return;
-                            filter = string.Join(" AND ", pat.Select((_, i) => $"{nameof(Content.HtmlRaw)} LIKE {{{i}}}"));
-                            parameters = pat.Select(x => (object)$"%{x}%").ToArray();
+                            var terms = pattern.Split("&&", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                            if (terms.Length == 0) return;
+                            filter = string.Join(" AND ", terms.Select((_, i) => $"{nameof(Content.HtmlRaw)} LIKE {{{i}}}"));
+                            parameters = terms.Select(x => (object)$"%{x}%").ToArray();
                         }
                         else if (pattern.IndexOf("||", StringComparison.InvariantCulture) > -1)
                         {
-                            var pat = pattern.Split("||", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-                            if (pat.Length == 0) return;
-                            filter = string.Join(" OR ", pat.Select((_, i) => $"{nameof(Content.HtmlRaw)} LIKE {{{i}}}"));
-                            parameters = pat.Select(x => (object)$"%{x}%").ToArray();
+                            var terms = pattern.Split("||", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                            if (terms.Length == 0) return;
+                            filter = string.Join(" OR ", terms.Select((_, i) => $"{nameof(Content.HtmlRaw)} LIKE {{{i}}}"));
+                            parameters = terms.Select(x => (object)$"%{x}%").ToArray();
                         }
                         else
                         {
@@ -177,14 +177,14 @@ public class SearchWindowViewModel : ObservableObject
                         return;
                     }
 
-                    // When Pages is null, url is null and the list becomes empty. Pages whose Id
+                    // When Pages is null, urls is null and the list becomes empty. Pages whose Id
                     // is not in the project are never shown.
-                    string[]? url = _projectService.Project.Pages?
+                    string[]? urls = _projectService.Project.Pages?
                         .Where(x => idHashSet.Contains(x.Id))
                         .Select(x => UrlNormalized(x.UrlNormalized))
                         .ToArray();
 
-                    SearchResult = new ObservableCollection<string>(url ?? []);
+                    SearchResult = new ObservableCollection<string>(urls ?? []);
                     OnPropertyChanged(nameof(SearchResult));
                 });
 

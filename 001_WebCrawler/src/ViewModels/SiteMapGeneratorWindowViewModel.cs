@@ -126,13 +126,12 @@ public class SiteMapGeneratorWindowViewModel : ObservableObject
                         // This reads the same page objects that are being filled in, so every
                         // page's hash array must already be computed. The Select above is
                         // materialized with ToArray before this loop for that reason.
-                        foreach (var page2 in pages)
+                        foreach (var candidate in pages)
                         {
-                            if (page2.Query != null || !page2.PathSegmentsHashCode.ArrayEqual(pathSegments)) continue;
-                            var parent = page2;
-                            parent.Children ??= [];
-                            page2.Children.Add(page);
-                            pair.Parent = page2;
+                            if (candidate.Query != null || !candidate.PathSegmentsHashCode.ArrayEqual(pathSegments)) continue;
+                            candidate.Children ??= [];
+                            candidate.Children.Add(page);
+                            pair.Parent = candidate;
                             pairs.Add(pair);
                             find = true;
                             break;

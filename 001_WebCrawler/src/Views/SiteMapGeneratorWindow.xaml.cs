@@ -17,7 +17,7 @@ public partial class SiteMapGeneratorWindow
     /// Remembers the row last passed through the grid's selection handler, so a changed frequency
     /// or priority can be detected on the next selection event.
     /// </summary>
-    private GeneratorSiteMapItemModel SiteMapGeneratorModel { get; set; } = new();
+    private GeneratorSiteMapItemModel LastSelectedItem { get; set; } = new();
 
     public SiteMapGeneratorWindow()
     {
@@ -62,21 +62,21 @@ public partial class SiteMapGeneratorWindow
                 {
                     // Copies the value only when the same row is still current and its value
                     // differs from the remembered one, meaning it was just edited on that row.
-                    if (item.Id == this.SiteMapGeneratorModel.Id && item.ChangeFreq != this.SiteMapGeneratorModel.ChangeFreq)
+                    if (item.Id == this.LastSelectedItem.Id && item.ChangeFreq != this.LastSelectedItem.ChangeFreq)
                     {
                         vm.PageChildrenRecursiveAction(item, x => { x.ChangeFreq = item.ChangeFreq; });
                     }
                     
-                    if (item.Id == this.SiteMapGeneratorModel.Id && !item.Priority.CustomEquals(this.SiteMapGeneratorModel.Priority))
+                    if (item.Id == this.LastSelectedItem.Id && !item.Priority.CustomEquals(this.LastSelectedItem.Priority))
                     {
                         vm.PageChildrenRecursiveAction(item, x => { x.Priority = item.Priority; });
                     }
 
                     // The snapshot is refreshed on every handled event, so the next comparison is
                     // made against the latest values.
-                    this.SiteMapGeneratorModel.Id = item.Id;
-                    this.SiteMapGeneratorModel.ChangeFreq = item.ChangeFreq;
-                    this.SiteMapGeneratorModel.Priority = item.Priority;
+                    this.LastSelectedItem.Id = item.Id;
+                    this.LastSelectedItem.ChangeFreq = item.ChangeFreq;
+                    this.LastSelectedItem.Priority = item.Priority;
                 }
             }
         };
