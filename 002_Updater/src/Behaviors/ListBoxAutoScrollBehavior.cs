@@ -59,8 +59,8 @@ public class ListBoxAutoScrollBehavior : Behavior<ListBox>
         {
             var child = VisualTreeHelper.GetChild(obj, i);
 
-            if (child is ScrollViewer)
-                return (ScrollViewer)child;
+            if (child is ScrollViewer viewer)
+                return viewer;
 
             var scrollViewer = GetScrollViewer(child);
 

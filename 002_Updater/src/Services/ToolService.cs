@@ -50,7 +50,7 @@ public class ToolService
         }
     }
 
-    public bool Internet(){
+    public bool IsInternetAvailable(){
       try
       {
           Dns.GetHostEntry("crawler-site.example");

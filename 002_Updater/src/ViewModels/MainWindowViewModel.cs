@@ -19,7 +19,7 @@ namespace Updater.ViewModels;
 
 public class MainWindowViewModel : ObservableObject
 {
-    private List<LogModel> _progressLog {get;set;} = new List<LogModel>();
+    private List<LogModel> _progressLog = new List<LogModel>();
 
     public ObservableCollection<LogModel> ProgressLog {get;set;} = new ObservableCollection<LogModel>();
     
@@ -75,7 +75,7 @@ public class MainWindowViewModel : ObservableObject
         try
         {
             AddLog(1, "Проверка доступности сервера...", LogType.Warning);
-            if(_toolService.Internet()){
+            if(_toolService.IsInternetAvailable()){
                AddLog(1, "Проверка доступности сервера... Все работает!", LogType.Info);
 
                await CheckAndInstallNewVersionCurrentApp();
