@@ -12,7 +12,7 @@ public class HtmlParser
     /// [A-z] also spans the punctuation between 'Z' and 'a'; the pattern drops the spaces inside
     /// closing tags, so "&lt;/ div &gt;" becomes "&lt;/div&gt;".
     /// </summary>
-    private static readonly Regex _regex = new Regex(@"</\s*([A-z]+)\s*>", RegexOptions.Compiled);
+    private static readonly Regex _closeTagRegex = new Regex(@"</\s*([A-z]+)\s*>", RegexOptions.Compiled);
     private static HashSet<char> endOpenTagChars = new HashSet<char>() { ' ', '>', '/' };
     private static char[] trimAttrValueChars = new char[] { '"', ' ', '\'' };
     public HtmlParser()
@@ -100,33 +100,29 @@ public class HtmlParser
                 var endOpenTagIndex = html.IndexOf(">", searchIndex + findStr.Length, StringComparison.InvariantCultureIgnoreCase);
                 if (options?.WhatGet is HtmlParserWhatGet.GetOnlyAttributes or HtmlParserWhatGet.GetAttributesAndContent)
                 {
-                    var found2 = Regex.Matches(html.Substring(searchIndex + findStr.Length, endOpenTagIndex - searchIndex - findStr.Length).Trim(' ', '/'), @"\b[a-zA-Z][\w-]*(?:\s*=\s*(?:'[^']*'|""[^""]*""|[^\s'""=]+))?");
-                    if (found2.Count > 0)
+                    var attributeMatches = Regex.Matches(html.Substring(searchIndex + findStr.Length, endOpenTagIndex - searchIndex - findStr.Length).Trim(' ', '/'), @"\b[a-zA-Z][\w-]*(?:\s*=\s*(?:'[^']*'|""[^""]*""|[^\s'""=]+))?");
+                    if (attributeMatches.Count > 0)
                     {
                         item.Attributes = new();
-                        foreach (var it in found2)
+                        foreach (Match m in attributeMatches)
                         {
-                            var m = it as Match;
-                            if (m != null)
+                            // Only the first '=' separates name from value; the rest are
+                            // joined back below, so href=a?b=c keeps the value "a?b=c".
+                            var attrs = m.Value.Split("=", StringSplitOptions.TrimEntries);
+                            if (attrs.Length == 1)
                             {
-                                // Only the first '=' separates name from value; the rest are
-                                // joined back below, so href=a?b=c keeps the value "a?b=c".
-                                var attrs = m.Value.Split("=", StringSplitOptions.TrimEntries);
-                                if (attrs.Length == 1)
-                                {
-                                    // Attribute names are lowercased and TryAdd keeps the first
-                                    // occurrence, so a repeated attribute never overwrites the
-                                    // first value.
-                                    item.Attributes.TryAdd(attrs[0].ToLower().Trim(), null);
-                                }
-                                else if (attrs.Length == 2)
-                                {
-                                    item.Attributes.TryAdd(attrs[0].ToLower().Trim(), attrs[1].Trim(' ', '"', '\''));
-                                }
-                                else if (attrs.Length > 2)
-                                {
-                                    item.Attributes.TryAdd(attrs[0].ToLower().Trim(), string.Join('=', attrs[1..]).Trim(' ', '"', '\''));
-                                }
+                                // Attribute names are lowercased and TryAdd keeps the first
+                                // occurrence, so a repeated attribute never overwrites the
+                                // first value.
+                                item.Attributes.TryAdd(attrs[0].ToLower().Trim(), null);
+                            }
+                            else if (attrs.Length == 2)
+                            {
+                                item.Attributes.TryAdd(attrs[0].ToLower().Trim(), attrs[1].Trim(trimAttrValueChars));
+                            }
+                            else if (attrs.Length > 2)
+                            {
+                                item.Attributes.TryAdd(attrs[0].ToLower().Trim(), string.Join('=', attrs[1..]).Trim(trimAttrValueChars));
                             }
                         }
                     }
@@ -245,7 +241,7 @@ public class HtmlParser
                         break;
                     }
 
-                    html = html.Remove(searchIndex, tmpCloseIndex - searchIndex + closeTag.Length).Insert(searchIndex, value ?? string.Empty);
+                    html = html.Remove(searchIndex, tmpCloseIndex - searchIndex + closeTag.Length).Insert(searchIndex, value);
                 }
                 catch (Exception)
                 {
@@ -316,7 +312,7 @@ public class HtmlParser
         }
     }
 
-    private string TrimCloseElements(string html) => _regex.Replace(html, "</$1>");
+    private string TrimCloseElements(string html) => _closeTagRegex.Replace(html, "</$1>");
 
     /// <summary>
     /// Index of the opening tag findStr ("&lt;name") from startIndex that is followed by whitespace,
